@@ -93,7 +93,7 @@ namespace BeamMachine
             _AIinfo = new AIInformation();
             // Only solo mode sets the name and difficulty here. Other modes set them through
             // UpdateAIPlayer.
-            if (GameManager.Instance.GameType == GameModeType.Solo)
+            if (GameManager.Instance.GameType == GameManager.GameTypeEnum.QuickPlay)
             {
                 _AIinfo.Name = "COM";
                 _AIinfo.Difficulty = BeamMachineGame.Instance.Settings.Difficulty;

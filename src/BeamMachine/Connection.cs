@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SynapseGaming.LightingSystem;
 using WeltaLia;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;

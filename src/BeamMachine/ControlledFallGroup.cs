@@ -1,21 +1,10 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Xml.Serialization;
-using ImprovedGame.MiscUtility;
-using ImprovedGame.BaseClasses.Interfaces;
-using ImprovedGame.ComponentInterface;
-using ImprovedGame.ComponentInterface.Components;
 using SynapseGaming.LightingSystem.Rendering;
-using SynapseGaming.LightingSystem.Animation;
-using SynapseGaming.LightingSystem.Primitives;
 using SynapseGaming.LightingSystem.Core;
 using SynapseGaming.LightingSystem.Effects;
-using SynapseGaming.LightingSystem.Effects.Renderables;
 using SynapseGaming.LightingSystem.Lights;
-using SynapseGaming.LightingSystem.Shadows;
-using SynapseGaming.LightingSystem.Editor;
-using SynapseGaming.LightingSystem.Editor.Components;
-using SynapseGaming.LightingSystem.Editor.Operations;
 
 namespace BeamMachine
 {

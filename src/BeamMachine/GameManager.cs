@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Audio;
 using SynapseGaming.LightingSystem.Core;
 using SynapseGaming.LightingSystem.Lights;
 using SynapseGaming.LightingSystem.Effects;
-using SynapseGaming.LightingSystem.Effects.ShadowMapping;
 using SynapseGaming.LightingSystem.Rendering;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -21,6 +20,7 @@ namespace BeamMachine
     /// </summary>
     public class GameManager
     {
+        public const int MAX_CONTROLLERS = 4;
         private const float TIME_BEFORE_SPEED_INCREASE_EASY = 50.0f;
         private const float TIME_BEFORE_SPEED_INCREASE_MEDIUM = 40.0f;
         private const float TIME_BEFORE_SPEED_INCREASE_HARD = 20.0f;

@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using WeltaLia;
-using WeltaLia.Fonts;
+using static WeltaLia.Fonts;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

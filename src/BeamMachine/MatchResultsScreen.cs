@@ -1,5 +1,5 @@
 using WeltaLia;
-using WeltaLia.Fonts;
+using static WeltaLia.Fonts;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

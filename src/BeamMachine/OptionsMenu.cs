@@ -166,9 +166,9 @@ namespace BeamMachine
                 switch (_state)
                 {
                     case OptionState.ModifyingDifficulty:
-                        // Stops at Impossible; the step relies on the difficulty values being
+                        // Stops at Expert; the step relies on the difficulty values being
                         // consecutive from Easy.
-                        if (_settings.Difficulty < Settings.DifficultyEnum.Impossible)
+                        if (_settings.Difficulty < Settings.DifficultyEnum.Expert)
                         {
                             _settings.Difficulty = _settings.Difficulty + 1;
                             _difficultyInfo.Text = _settings.Difficulty.ToString();
@@ -447,7 +447,7 @@ namespace BeamMachine
                         _leftArrowGlow.Visible = true;
                     _rightArrowBase.Position = new Vector2(740, 230);
                     _rightArrowGlow.Position = new Vector2(740, 230);
-                    if (_settings.Difficulty < Settings.DifficultyEnum.Impossible)
+                    if (_settings.Difficulty < Settings.DifficultyEnum.Expert)
                         _rightArrowGlow.Visible = true;
                     break;
                 case OptionState.ModifyingEffectsVolume:
@@ -498,7 +498,7 @@ namespace BeamMachine
                         _leftArrowGlow.Visible = true;
                     else
                         _leftArrowGlow.Visible = false;
-                    if (_settings.Difficulty < Settings.DifficultyEnum.Impossible)
+                    if (_settings.Difficulty < Settings.DifficultyEnum.Expert)
                         _rightArrowGlow.Visible = true;
                     else
                         _rightArrowGlow.Visible = false;

@@ -4,8 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using WeltaLia;
-using WeltaLia.Fonts;
-using COLRes;
+using static WeltaLia.Fonts;
 
 namespace BeamMachine
 {

@@ -145,7 +145,7 @@ namespace BeamMachine
             PlayerIndex playerIndex;
 
             // "Back" button pressed, so leave the prompt.
-            if( BeamMachineGame.Instance.InputManager.IsNewButtonDown( Microsoft.Xna.Framework.Input.Buttons.B, out playerIndex ) )
+            if( BeamMachineGame.Instance.InputManager.IsNewButtonDown( Microsoft.Xna.Framework.Input.Buttons.B, null, out playerIndex ) )
             {
                 // Close the Prompt and revert to the previous screen or cycle through the loading screen, etc.
                 if( !_canBeCanceled )

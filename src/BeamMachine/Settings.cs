@@ -14,7 +14,6 @@ using WeltaLia;
 using SynapseGaming.LightingSystem.Core;
 using SynapseGaming.LightingSystem.Rendering;
 
-using BeamMachine.Source.ScreenSystem;
 
 #endregion
 

@@ -356,8 +356,8 @@ namespace WeltaLia
             EventHandler<EventArgs> yesHandler,
             EventHandler<EventArgs> noHandler,
             List<int> controllers,
-            Screen caller,
-            Boolean canBeCanceled)
+            Screen caller = null,
+            Boolean canBeCanceled = false)
         {
             // Replaces any prompt already showing.
             _prompt = new Prompt(

@@ -528,7 +528,7 @@ namespace WeltaLia
             _CreateScreenName(_screenNamePos, Fonts.TextAlignment.Right, Color.Black, new Vector2(1.5f, 1.5f), Fonts.FontTypes.MainMenu, null);
         }
 
-        protected void _CreateScreenName(Vector2 textPos, Fonts.TextAlignment alignment, Color textColor, Vector2 textScale, Fonts.FontTypes fontType, string menuName)
+        protected void _CreateScreenName(Vector2 textPos, Fonts.TextAlignment alignment, Color textColor, Vector2 textScale, Fonts.FontTypes fontType, string menuName = null)
         {
             TextInfo screenName = new TextInfo();
 
