@@ -78,6 +78,11 @@ public sealed class GameFixture : IDisposable
     /// <summary>Runs the action on the game's thread and waits for it.</summary>
     public void Do(Action action)
     {
+        if (Thread.CurrentThread == _thread)
+        {
+            action();
+            return;
+        }
         Exception error = null;
         using var done = new ManualResetEventSlim();
         _work.Add(() => { try { action(); } catch (Exception e) { error = e; } done.Set(); });
