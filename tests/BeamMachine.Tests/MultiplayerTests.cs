@@ -1,0 +1,139 @@
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using WeltaLia;
+
+namespace BeamMachine.Tests;
+
+/// <summary>
+/// Local Multiplayer with three SDL virtual game controllers (PlayerIndex One to Three). Pad 0 is
+/// the active controller's pad (the keyboard started the game as controller 0, unsigned: a sign-in
+/// there is a sign-in change), so gamers sign in on pads 1 and 2.
+/// </summary>
+[Collection("game")]
+public class MultiplayerTests : IDisposable
+{
+    private const string Sdl = "libSDL2-2.0.so.0";
+    [DllImport(Sdl)] private static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+    [DllImport(Sdl)] private static extern int SDL_JoystickDetachVirtual(int deviceIndex);
+    [DllImport(Sdl)] private static extern IntPtr SDL_JoystickOpen(int deviceIndex);
+    [DllImport(Sdl)] private static extern void SDL_JoystickClose(IntPtr joystick);
+    [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+    [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
+    private const int A = 0, Start = 6, DPadUp = 11;
+
+    private readonly GameFixture _game;
+    private readonly List<(int Index, IntPtr Joystick)> _pads = new();
+
+    public MultiplayerTests(GameFixture game)
+    {
+        _game = game;
+        _game.Do(() =>
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                int index = SDL_JoystickAttachVirtual(1, 6, 21, 0);
+                _pads.Add((index, SDL_JoystickOpen(index)));
+            }
+        });
+        _game.StepUntil(() => GamePad.GetState(PlayerIndex.Three).IsConnected, 30);
+    }
+
+    public void Dispose()
+    {
+        for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
+            SignedInGamer.SignOut(i);
+        _game.Do(() =>
+        {
+            for (int i = _pads.Count - 1; i >= 0; i--)
+            {
+                SDL_JoystickClose(_pads[i].Joystick);
+                SDL_JoystickDetachVirtual(_pads[i].Index);
+            }
+        });
+        _game.Step(5);
+    }
+
+    private void Button(int pad, int button)
+    {
+        _game.Do(() => SDL_JoystickSetVirtualButton(_pads[pad].Joystick, button, 1));
+        _game.Step(2);
+        _game.Do(() => SDL_JoystickSetVirtualButton(_pads[pad].Joystick, button, 0));
+        _game.Step(2);
+    }
+
+    private void ButtonUntil(int pad, int button, Func<bool> condition)
+    {
+        for (int i = 0; i < 10 && !_game.Get(condition); i++)
+        {
+            Button(pad, button);
+            _game.Step(10);
+        }
+        Assert.True(_game.Get(condition));
+    }
+
+    /// <summary>Pushes the left stick to one side for some frames; Select Players takes one step a pad each 0.25 s.</summary>
+    private void Stick(int pad, short x, int frames = 2)
+    {
+        _game.Do(() => SDL_JoystickSetVirtualAxis(_pads[pad].Joystick, 0, x));
+        _game.Step(frames);
+        _game.Do(() => SDL_JoystickSetVirtualAxis(_pads[pad].Joystick, 0, 0));
+        _game.Step(16);
+    }
+
+    private static object Field(object o, string name) =>
+        o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+
+    private Screen OpenSelectPlayers()
+    {
+        MenuSystem menu = _game.Screen.Menu;
+        _game.PressUntil(Keys.Down, () => menu.HighlightedEntry == 1);
+        _game.Press(Keys.A);
+        _game.StepUntil(() => _game.Game.SceneInterfaceController.CurrentInterface.ScreenManager.CurrentScreen is Screen s
+            && s.GetType().Name == "SelectPlayersScreen" && s.CurrentState == Screen.ScreenState.Active, 120);
+        _game.Step(16); // a pad's first move waits 0.25 s of the active screen
+        return _game.Screen;
+    }
+
+    private bool NemesisBannerShown(Screen screen) =>
+        _game.Get(() => screen.DynamicSpriteInfoDictionary.TryGetValue("nemesisBattle", out SpriteInfo s) && s.Visible);
+
+    [Fact]
+    public void TwoPadsJoinReadyAndPlayEachOther()
+    {
+        // Earlier tests' games count against the trial, whose limit would end this one at Trial End.
+        _game.Do(() => _game.Game.TrialGamesPlayed = 0);
+        OpenSelectPlayers();
+        Stick(0, -32767);
+        Stick(1, 32767);
+        Button(0, A);
+        Button(1, A);
+        Button(1, Start);
+
+        _game.StepUntil(() => _game.Game.SceneInterfaceController.CurrentInterface is GameplayScreenGroup
+            && _game.Game.SceneInterfaceController.LoadingScreen?.TextInfoDictionary["screenName"].Text == "Press Start To Play", 600);
+        Button(0, Start);
+        _game.WaitFor<TwoBoardPlayScreen>(300);
+        Assert.Equal(new[] { 0, 1 }, _game.Get(() => GameManager.Instance.Boards.Select(b => (b.Controller as PlayerController)?.PlayerIndex ?? -1).ToArray()));
+        // Each pad steers its own board's falling pair: the right pad's stick moves only the right pair.
+        _game.StepUntil(() => GameManager.Instance.Boards.All(b => b.CurrentState == BoardComponent.BoardState.BallsControlFall), 300);
+        float[] X() => _game.Get(() => GameManager.Instance.Boards.Select(b => b.ControlledFallGroup.Balls[0].BallSpriteInfo.Position.X).ToArray());
+        float[] before = X();
+        Stick(1, -32767, 20);
+        float[] after = X();
+        Assert.Equal(before[0], after[0]);
+        Assert.True(after[1] < before[1]);
+
+        // Start in play opens the pause menu; up wraps to its last entry, Quit to Main Menu, and A confirms the prompt.
+        Button(1, Start);
+        _game.WaitFor<PauseMenu>(120);
+        MenuSystem menu = _game.Screen.Menu;
+        ButtonUntil(1, DPadUp, () => menu.HighlightedEntry == 2);
+        Button(1, A);
+        _game.WaitFor<Prompt>(120);
+        Button(1, A);
+        _game.WaitFor<MainMenu>();
+    }
+}
