@@ -21,7 +21,8 @@ namespace BeamMachine
         private string _nemesis;
 
         /// <summary>
-        /// Null when no gamer is signed in on the side's pad, so two such pads never match.
+        /// Empty when no gamer is signed in on the side's pad; Nemesis is then null, so two such
+        /// pads never match.
         /// </summary>
         public string Gamertag { get { return _gamertag; } }
 
@@ -77,9 +78,9 @@ namespace BeamMachine
 
         public void ClearPlayerInfo()
         {
-            _gamertag = null;
+            _gamertag = string.Empty;
             _nemesis = null;
-            _gamertagText.Text = string.Empty;
+            _gamertagText.Text = _gamertag;
             _picture.SpriteName = "defaultGamerPic";
             Cleanup();
         }
