@@ -22,10 +22,11 @@ public class MultiplayerTests : IDisposable
     [DllImport(Sdl)] private static extern void SDL_JoystickClose(IntPtr joystick);
     [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
     [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
-    private const int A = 0, Start = 6, DPadUp = 11;
+    private const int A = 0, B = 1, Start = 6, DPadUp = 11;
 
     private readonly GameFixture _game;
     private readonly List<(int Index, IntPtr Joystick)> _pads = new();
+    private readonly ProfileStatData _ann = new ProfileStatData { ProfileName = "Ann" };
 
     public MultiplayerTests(GameFixture game)
     {
@@ -43,10 +44,11 @@ public class MultiplayerTests : IDisposable
 
     public void Dispose()
     {
-        for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
-            SignedInGamer.SignOut(i);
         _game.Do(() =>
         {
+            _game.Game.StatManagerComponent.StatData.Remove(_ann);
+            for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
+                SignedInGamer.SignOut(i);
             for (int i = _pads.Count - 1; i >= 0; i--)
             {
                 SDL_JoystickClose(_pads[i].Joystick);
@@ -134,6 +136,44 @@ public class MultiplayerTests : IDisposable
         Button(1, A);
         _game.WaitFor<Prompt>(120);
         Button(1, A);
+        _game.WaitFor<MainMenu>();
+    }
+
+    [Fact]
+    public void NemesisBattleOnlyWhenAGamerMeetsTheOneHeLostToMost()
+    {
+        foreach ((string name, int losses) in new[] { ("Cid", 1), ("Bob", 3), ("Eve", 2) })
+            _ann.VersusStats.Add(new VersusPlayerStats { PlayerName = name, LossesVersus = losses });
+        _game.Do(() => _game.Game.StatManagerComponent.StatData.Add(_ann));
+        Screen screen = OpenSelectPlayers();
+        string Gamertag(string side) => _game.Get(() =>
+        {
+            object tab = Field(screen, "_" + side + "PlayerInfoTab");
+            return (string)tab.GetType().GetProperty("Gamertag").GetValue(tab);
+        });
+
+        // Pads 1 and 2 with nobody signed in: no gamertags, and they are no rivals.
+        Stick(1, -32767);
+        Stick(2, 32767);
+        Assert.True(string.IsNullOrEmpty(Gamertag("left")) && string.IsNullOrEmpty(Gamertag("right")));
+        Assert.False(NemesisBannerShown(screen));
+
+        // Ann (pad 1) against a stranger; the sign-in refreshes her tab.
+        Stick(2, -32767);
+        _game.Do(() => { SignedInGamer.SignIn(PlayerIndex.Two, "Ann"); SignedInGamer.SignIn(PlayerIndex.Three, "Dan"); });
+        Stick(2, 32767);
+        Assert.Equal("Ann", Gamertag("left"));
+        Assert.Equal("Dan", Gamertag("right"));
+        Assert.False(NemesisBannerShown(screen));
+
+        // Ann against Bob, whom she lost to most.
+        Stick(2, -32767);
+        _game.Do(() => { SignedInGamer.SignOut(PlayerIndex.Three); SignedInGamer.SignIn(PlayerIndex.Three, "Bob"); });
+        Stick(2, 32767);
+        Assert.True(NemesisBannerShown(screen));
+
+        // B on the active controller's pad (0, on no side) goes back to the main menu.
+        Button(0, B);
         _game.WaitFor<MainMenu>();
     }
 }
