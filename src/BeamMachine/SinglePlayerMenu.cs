@@ -303,8 +303,8 @@ namespace BeamMachine
             arcadeModeEntry.Text = "Arcade Mode";
             arcadeModeEntry.MenuOwner = this;
             arcadeModeEntry.FontType = Fonts.FontTypes.MainMenu;
-            // In trial mode the arcade entry is still shown and can be highlighted, but selecting
-            // it does nothing because no handler is attached.
+            // In trial mode the arcade entry is still shown, but without a handler it is greyed
+            // out and scrolling skips it.
             if (!Guide.IsTrialMode)
             {
                 arcadeModeEntry.Selected += new EventHandler<EventArgs>(this._ArcadeMode);
