@@ -71,6 +71,7 @@ namespace BeamMachine
         public override void InitTransitionOn()
         {
             this._CreateMenu();
+            this._CreateScreenName();
             base.InitTransitionOn();
         }
 
@@ -314,8 +315,6 @@ namespace BeamMachine
             // Control stays off here; InitActive and UpdateMenu turn it on, so input during the
             // transition is ignored.
             this._menu.Initialize(false, 0);
-
-            this._CreateScreenName();
         }
 
         private void _PVCQuickPlay(object o, EventArgs e)
