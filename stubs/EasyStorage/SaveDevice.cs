@@ -98,6 +98,8 @@ namespace EasyStorage
 
         public override void Update(GameTime gameTime)
         {
+            // Jobs queued during this Update (by its own event handlers) complete on a later one.
+            int queued = _jobs.Count;
             if (WaitingForShowSelector)
             {
                 WaitingForShowSelector = false;
@@ -116,10 +118,12 @@ namespace EasyStorage
                 _Respond(DeviceDisconnected);
             }
 
-            while (_jobs.Count > 0 && _jobs.Peek().Io.IsCompleted)
+            while (queued-- > 0 && _jobs.Peek().Io.IsCompleted)
             {
                 FileJob job = _jobs.Dequeue();
-                Exception error = job.Io.IsFaulted ? job.Io.Exception.InnerException : null;
+                // A job whose device was lost before it completed fails as EasyStorage's does.
+                Exception error = !IsReady ? new InvalidOperationException("No storage device is selected.")
+                    : job.Io.IsFaulted ? job.Io.Exception.InnerException : null;
                 if (error == null && !job.Save)
                 {
                     try
