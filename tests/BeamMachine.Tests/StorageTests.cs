@@ -151,7 +151,7 @@ public class StorageTests : IDisposable
         Pad(A);
         Pad(B);
         _game.WaitFor<MainMenu>();
-        _game.StepUntil(() => File.Exists(_settingsFile), 60);
+        _game.StepUntil(() => !StorageManager.Instance.SharedSaveDevice.IsBusy, 60);
         Assert.Contains("<Difficulty>Hard</Difficulty>", File.ReadAllText(_settingsFile));
 
         // An arcade result: a higher score replaces score, retries and level together; a lower one
@@ -168,7 +168,7 @@ public class StorageTests : IDisposable
             stats.UpdateArcadeStatData(9500, 1, 12);
             Assert.Equal(1, stats.GetArcadeRank());
         });
-        _game.StepUntil(() => !StorageManager.Instance.IsSaving, 60);
+        _game.StepUntil(() => !StorageManager.Instance.SharedSaveDevice.IsBusy, 60);
         ProfileStatData saved = ReadStats(_statsFile).Single(p => p.ProfileName == "Tester");
         Assert.Equal((9500, 1, 12), (saved.ArcadeHighScore, saved.ArcadeNumRetries, saved.ArcadeLevelReached));
 
@@ -196,7 +196,7 @@ public class StorageTests : IDisposable
         _game.StepUntil(() => SystemPrompt != null, 60);
         Assert.Contains("save data is corrupted", PromptText);
         Pad(A);
-        _game.StepUntil(() => SystemPrompt == null && !StorageManager.Instance.IsSaving, 60);
+        _game.StepUntil(() => SystemPrompt == null && !StorageManager.Instance.SharedSaveDevice.IsBusy, 60);
         Assert.Equal("Tester", ReadStats(_statsFile).Single().ProfileName);
         Assert.True(File.Exists(_settingsFile));
     }
