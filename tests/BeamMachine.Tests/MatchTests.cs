@@ -2,6 +2,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using WeltaLia;
 
@@ -21,7 +22,7 @@ public class MatchTests : IDisposable
     [DllImport(Sdl)] private static extern void SDL_JoystickClose(IntPtr joystick);
     [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
     [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
-    private const int A = 0, B = 1, Start = 6, LeftShoulder = 9, RightShoulder = 10, DPadUp = 11, LeftX = 0, LeftY = 1, TriggerLeft = 4, TriggerRight = 5;
+    private const int A = 0, B = 1, Start = 6, LeftShoulder = 9, RightShoulder = 10, DPadDown = 12, LeftX = 0, LeftY = 1, TriggerLeft = 4, TriggerRight = 5;
 
     private readonly GameFixture _game;
     private int _index;
@@ -44,6 +45,7 @@ public class MatchTests : IDisposable
         _game.Do(() =>
         {
             Guide.SetTrialModeForTests(true);
+            _game.Game.TrialGamesPlayed = 0;
             SDL_JoystickClose(_pad);
             SDL_JoystickDetachVirtual(_index);
         });
@@ -80,23 +82,35 @@ public class MatchTests : IDisposable
         return _game.WaitFor<TwoBoardPlayScreen>(300);
     }
 
-    /// <summary>Start pauses; up wraps to Quit to Main Menu; A confirms; the loading screen's tips lead to the main menu.</summary>
+    /// <summary>Moves the highlight of the current screen's menu down to the entry, then selects it with A.</summary>
+    private void Choose(int entry)
+    {
+        MenuSystem menu = _game.Screen.Menu;
+        for (int i = 0; i < 10 && _game.Get(() => menu.HighlightedEntry) != entry; i++)
+        {
+            Button(DPadDown);
+            _game.Step(10);
+        }
+        Button(A);
+    }
+
+    /// <summary>Start pauses; Quit to Main Menu, confirmed on its prompt; Start skips the loading screen's tips.</summary>
     private void QuitToMainMenu()
     {
         Button(Start);
         _game.WaitFor<PauseMenu>(120);
-        MenuSystem menu = _game.Screen.Menu;
-        int last = _game.Get(() => menu.MenuEntries.Count - 1);
-        for (int i = 0; i < 10 && _game.Get(() => menu.HighlightedEntry) != last; i++)
-        {
-            Button(DPadUp);
-            _game.Step(10);
-        }
-        Button(A);
+        Choose(_game.Get(() => _game.Screen.Menu.MenuEntries.Count - 1));
         _game.WaitFor<Prompt>(120);
         Button(A);
-        _game.StepUntil(() => Loading != null, 120);
+        SkipTips();
         _game.WaitFor<MainMenu>();
+    }
+
+    private void SkipTips()
+    {
+        _game.StepUntil(() => Loading?.TextInfoDictionary.ContainsKey("tipBody") == true, 120);
+        _game.StepUntil(() => _game.Game.SceneInterfaceController.CanSkipTips, 600);
+        Button(Start);
     }
 
     private static T Field<T>(object o, string name) =>
@@ -181,8 +195,8 @@ public class MatchTests : IDisposable
         Assert.Equal(claw + tile, Claw());
         Axis(TriggerLeft, 32767, 2);
         Assert.Equal(claw, Claw());
-        
-        // A red pair lands beside two reds, under two blues: the four reds break, the blues fall
+
+        // A red pair lands beside two reds that hold up two blues: the four reds break, the blues fall
         // beside two more blues and break too, a combo. The two golds stay linked by a beam.
         _game.Do(() =>
         {
@@ -200,16 +214,15 @@ public class MatchTests : IDisposable
         _game.StepUntil(() => me.ConnectionGroups.Count == 4, 30);
         ConnectionGroup gold = _game.Get(() => me.ConnectionGroups.Single(g => g.NumBalls == 2 && ((BallComponent)g.Connections[0].Tiles[0].Object).Type == BallType.Gold));
         Cue hum = _game.Get(() => Field<Cue>(gold.Connections[0], "_hum"));
-        Assert.True(_game.Get(() => hum.IsPlaying));
-        var lights = new List<SynapseGaming.LightingSystem.Lights.BaseLight>();
-        _game.Do(() => _game.Game.SceneInterfaceController.CurrentInterface.LightManager.Find(lights, SynapseGaming.LightingSystem.Core.ObjectFilter.All));
-        Assert.Contains(gold.Light, lights);
+        Assert.True(_game.Get(() => hum.IsPlaying && play.DynamicSpriteInfoDictionary.ContainsKey(gold.Connections[0].ElectricitySprites[0].Key)));
 
         // The break: glass, smoke and sparks fly, and end with their lifetime.
         var groupings = _game.Get(() => _game.Game.ParticleManager.ParticleGroupings);
         int Live(string name) => _game.Get(() => Field<ParticleSystem.Particle[]>(groupings[name], "particles").Count(p => p.Active));
         _game.StepUntil(() => me.CurrentState == BoardComponent.BoardState.BallsFall, 120);
         Assert.All(new[] { "glass", "smoke", "spark" }, n => Assert.True(Live(n) > 0, n));
+        string[] cues = _game.Get(() => Field<List<CueTracker>>(SoundManager.Instance, "_cues").Select(c => c.Cue.Name).ToArray());
+        Assert.Subset(cues.ToHashSet(), new HashSet<string> { "glassFall", "ballPop", "sparks" });
         _game.StepUntil(() => me.CurrentState == BoardComponent.BoardState.DropBalls, 300);
         Assert.Equal(("2", "8"), (Hud("leftBoardComboScore"), Hud("leftBoardBrokenBalls")));
         Assert.Equal(_game.Get(() => me.ScoreManager.Score.ToString()), Hud("leftBoardScore"));
@@ -232,7 +245,7 @@ public class MatchTests : IDisposable
         Assert.True(_game.Get(() => music.IsDisposed));
         Assert.Equal(260, _game.Get(() => results.TextInfoDictionary["winner"].Position.X));
         Assert.Equal(("1 / 0", "0 / 1"), (Hud("leftBoardRecord"), Hud("rightBoardRecord")));
-        
+
         // A: a rematch, the trial's second game, which the player loses. Then B: the trial is over.
         Button(A);
         _game.WaitFor<TwoBoardPlayScreen>(300);
@@ -240,13 +253,181 @@ public class MatchTests : IDisposable
         Assert.Equal(260, _game.Get(() => results.TextInfoDictionary["loser"].Position.X));
         Assert.Equal(("1 / 1", "1 / 1"), (Hud("leftBoardRecord"), Hud("rightBoardRecord")));
         Button(B);
-        _game.StepUntil(() => Loading?.TextInfoDictionary.ContainsKey("tipBody") == true, 120);
-        _game.StepUntil(() => _game.Game.SceneInterfaceController.CanSkipTips, 600);
-        Button(Start);
+        SkipTips();
         _game.WaitFor<TrialEndScreen>(60);
         _game.Do(() => _game.Game.SceneInterfaceController.NextInterface = new FrontEndScreenGroup("Main Menu", true, _game.Game.GraphicsDeviceManager));
-        _game.StepUntil(() => Loading != null && _game.Game.SceneInterfaceController.CanSkipTips, 600);
+        SkipTips();
+        _game.WaitFor<MainMenu>();
+    }
+
+    [Fact]
+    public void PauseMenuResumesRestartsAndQuits()
+    {
+        TwoBoardPlayScreen play = StartQuickPlay();
+        BoardComponent me = Boards[0];
+        _game.StepUntil(() => me.CurrentState == BoardComponent.BoardState.BallsControlFall, 600);
+        Cue music = _game.Get(() => Field<Cue>(GameManager.Instance, "_gameMusic"));
+        Vector2 Pair() => _game.Get(() => me.ControlledFallGroup.Balls[0].BallSpriteInfo.Position);
+
+        // Enter pauses: the match and its music stand still. Resume carries on.
+        _game.Press(Keys.Enter);
+        _game.WaitFor<PauseMenu>(120);
+        Vector2 paused = Pair();
+        _game.Step(40);
+        Assert.Equal(paused, Pair());
+        Assert.True(_game.Get(() => GameManager.Instance.Paused && music.IsPaused));
+        Choose(0);
+        _game.WaitFor<TwoBoardPlayScreen>(120);
+        _game.Step(40);
+        Assert.True(_game.Get(() => !GameManager.Instance.Paused && music.IsPlaying && !music.IsPaused));
+        Assert.True(Pair().Y > paused.Y);
+
+        // Restart, confirmed: a fresh match on the same screen, the trial's second game.
+        _game.Do(() => Lay(me, 11, "BXRXGX"));
         Button(Start);
+        _game.WaitFor<PauseMenu>(120);
+        Choose(1);
+        _game.WaitFor<Prompt>(120);
+        Button(A);
+        _game.WaitFor<TwoBoardPlayScreen>(120);
+        Assert.Same(play, _game.Screen);
+        Assert.True(_game.Get(() => me.Grid.GridTiles.All(t => t.Object == null) && !GameManager.Instance.Paused));
+        Assert.Equal(2, _game.Get(() => _game.Game.TrialGamesPlayed));
+
+        _game.Do(() => _game.Game.TrialGamesPlayed = 0);
+        QuitToMainMenu();
+    }
+
+    [Fact]
+    public void DebugOverlayMarksTheMatchLights()
+    {
+        StartQuickPlay();
+        BoardComponent me = Boards[0];
+        _game.StepUntil(() => me.CurrentState == BoardComponent.BoardState.BallsControlFall, 600);
+        _game.Do(() => Lay(me, 11, "YY...."));
+        Drop();
+        _game.StepUntil(() => me.ConnectionGroups.Count > 0, 30);
+
+        // The light of the two golds' group, found by the light manager, is marked where the balls are.
+        Color[] Overlay(bool on) => _game.Get(() =>
+        {
+            var device = _game.Game.GraphicsDevice;
+            using var target = new RenderTarget2D(device, 1280, 720);
+            device.SetRenderTarget(target);
+            device.Clear(Color.Black);
+            DebugManager.Instance.LoadContent();
+            DebugManager.Instance.DebugBoard = on;
+            DebugManager.Instance.Draw(new GameTime());
+            DebugManager.Instance.DebugBoard = false;
+            device.SetRenderTarget(null);
+            var pixels = new Color[1280 * 720];
+            target.GetData(pixels);
+            return pixels;
+        });
+        Vector2 at = _game.Get(() => me.Grid.GetTileByGridCoords(0, 11).GetWorldPosition(me.Grid));
+        var lights = new List<SynapseGaming.LightingSystem.Lights.BaseLight>();
+        _game.Do(() => _game.Game.SceneInterfaceController.CurrentInterface.LightManager.Find(lights, SynapseGaming.LightingSystem.Core.ObjectFilter.All));
+        Assert.Contains(_game.Get(() => me.ConnectionGroups[0].Light), lights);
+        bool Marked(Color[] p) => Enumerable.Range(0, 30).Any(dy => Enumerable.Range(0, 30).Any(dx => p[((int)at.Y + dy) * 1280 + (int)at.X + dx] != Color.Black));
+        Assert.False(Marked(Overlay(false)));
+        Assert.True(Marked(Overlay(true)));
+        Assert.Single(_game.Game.Components.OfType<FrameRateCounter>());
+        QuitToMainMenu();
+    }
+
+    /// <summary>OK on prompts, Start on loading screens, until the title screen is up.</summary>
+    private void ToTitle()
+    {
+        var sic = _game.Game.SceneInterfaceController;
+        for (int i = 0; i < 300 && !_game.Get(() => _game.Screen is TitleScreen && sic.Prompt == null && sic.LoadingScreen == null); i++)
+        {
+            if (_game.Get(() => sic.Prompt != null))
+                Button(A);
+            else if (_game.Get(() => sic.LoadingScreen != null && sic.CanSkipTips))
+                Button(Start);
+            else
+                _game.Step();
+        }
+        Assert.IsType<TitleScreen>(_game.Screen);
+    }
+
+    private void ButtonUntil(int button, Func<bool> condition)
+    {
+        for (int i = 0; i < 20 && !_game.Get(condition); i++)
+        {
+            Button(button);
+            _game.Step(5);
+        }
+        Assert.True(_game.Get(condition));
+    }
+
+    [Fact]
+    public void ArcadeFromAStartingLevelToTheRank()
+    {
+        // The full game, a gamer signed in on the pad: the sign-in change sends the game back to
+        // the title, whose full-game path (autosave warning, storage) leads to the main menu.
+        _game.Do(() => { Guide.SetTrialModeForTests(false); SignedInGamer.SignIn(PlayerIndex.One, "Tester"); });
+        ToTitle();
+        _game.PressUntil(Keys.Enter, () => _game.Screen is Prompt);
+        Button(A);
+        _game.WaitFor<MainMenu>();
+
+        // Single Player, Arcade Mode: the stick sets the starting level, from 1 up to 20 at most.
+        _game.Press(Keys.A);
+        _game.WaitFor<SinglePlayerMenu>();
+        _game.PressUntil(Keys.Down, () => _game.Screen.Menu.HighlightedEntry == 1);
+        _game.Press(Keys.A);
+        StartingDifficultyScreen levels = _game.WaitFor<StartingDifficultyScreen>(120);
+        string Level() => _game.Get(() => levels.TextInfoDictionary["startingLevel"].Text);
+        Assert.Equal("1", Level());
+        Axis(LeftX, 32767, 180);
+        Assert.Equal("20", Level());
+        Axis(LeftX, -32767, 3);
+        Assert.Equal("19", Level());
+        Button(A);
+        _game.StepUntil(() => Loading?.TextInfoDictionary["screenName"].Text == "Press Start To Play", 600);
+        Button(Start);
+        TwoBoardPlayScreen play = _game.WaitFor<TwoBoardPlayScreen>(300);
+        string Com() => _game.Get(() => play.TextInfoDictionary["rightBoardGamertag"].Text);
+        GameManager game = _game.Get(() => GameManager.Instance);
+        Assert.Equal((GameManager.GameTypeEnum.Arcade, 1, 19, "LEVEL 1"), _game.Get(() => (game.GameType, game.CurrentArcadeLevel, game.CurrentArcadeDifficultyLevel, Com())));
+
+        // A won level: the next level counts down; A goes on to level 2.
+        MatchResultsScreen results = Lose(1);
+        Assert.True(_game.Get(() => results.DynamicSpriteInfoDictionary.ContainsKey("nextLevelScreen")));
+        Button(A);
+        _game.WaitFor<TwoBoardPlayScreen>(120);
+        Assert.Equal((2, "LEVEL 2"), _game.Get(() => (game.CurrentArcadeLevel, Com())));
+
+        // A lost level: continue counts down from 10; A retries the level.
+        results = Lose(0);
+        Assert.Equal("10", _game.Get(() => results.DynamicSpriteInfoDictionary.ContainsKey("continueScreen") ? results.TextInfoDictionary["timerText"].Text : null));
+        Button(A);
+        _game.WaitFor<TwoBoardPlayScreen>(120);
+        Assert.Equal((2, 1), _game.Get(() => (game.CurrentArcadeLevel, game.NumRetries)));
+
+        // Winning the last level: congratulations, then (A skips ahead) the final score, a new
+        // high score for the gamer and its rank.
+        _game.Do(() => game.CurrentArcadeLevel = MatchResultsScreen.MAX_ARCADE_LEVEL);
+        results = Lose(1);
+        Assert.Equal("Congratulations!", _game.Get(() => results.TextInfoDictionary["congratulationsText"].Text));
+        ButtonUntil(A, () => results.TextInfoDictionary.ContainsKey("score"));
+        ButtonUntil(A, () => results.TextInfoDictionary.ContainsKey("rankNumber"));
+        StatManagerComponent stats = _game.Game.StatManagerComponent;
+        Assert.Equal(_game.Get(() => Field<int>(results, "_finalScore")), _game.Get(() => stats.GetArcadeHighScore(0)));
+        Assert.Equal(_game.Get(() => stats.GetArcadeRank().ToString()), _game.Get(() => results.TextInfoDictionary["rankNumber"].Text));
+        ButtonUntil(B, () => Loading != null);
+        SkipTips();
+        _game.WaitFor<MainMenu>();
+
+        _game.Do(() =>
+        {
+            Guide.SetTrialModeForTests(true);
+            _game.Game.DoSaveGame = false;
+            SignedInGamer.SignOut(PlayerIndex.One);
+        });
+        ToTitle();
+        _game.PressUntil(Keys.Enter, () => _game.Screen is MainMenu);
         _game.WaitFor<MainMenu>();
     }
 }
