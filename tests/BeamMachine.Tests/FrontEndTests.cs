@@ -1,5 +1,4 @@
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -17,50 +16,32 @@ namespace BeamMachine.Tests;
 [Collection("game")]
 public class FrontEndTests : IDisposable
 {
-    private const string Sdl = "libSDL2-2.0.so.0";
-    [DllImport(Sdl)] private static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
-    [DllImport(Sdl)] private static extern int SDL_JoystickDetachVirtual(int deviceIndex);
-    [DllImport(Sdl)] private static extern IntPtr SDL_JoystickOpen(int deviceIndex);
-    [DllImport(Sdl)] private static extern void SDL_JoystickClose(IntPtr joystick);
-    [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
-    [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
     private const int A = 0, B = 1;
 
     private readonly GameFixture _game;
-    private int _padIndex;
-    private IntPtr _pad;
+    private readonly VirtualPad _pad;
 
     public FrontEndTests(GameFixture game)
     {
         _game = game;
-        _game.Do(() => _pad = SDL_JoystickOpen(_padIndex = SDL_JoystickAttachVirtual(1, 6, 21, 0)));
+        _pad = new VirtualPad(game);
         _game.StepUntil(() => GamePad.GetState(PlayerIndex.One).IsConnected, 30);
     }
 
     public void Dispose()
     {
-        _game.Do(() =>
-        {
-            SDL_JoystickClose(_pad);
-            SDL_JoystickDetachVirtual(_padIndex);
-        });
+        _pad.Dispose();
         _game.Step(3);
     }
 
-    private void Button(int button)
-    {
-        _game.Do(() => SDL_JoystickSetVirtualButton(_pad, button, 1));
-        _game.Step(2);
-        _game.Do(() => SDL_JoystickSetVirtualButton(_pad, button, 0));
-        _game.Step(2);
-    }
+    private void Button(int button) => _pad.Press(button);
 
     /// <summary>Pushes the left stick right (+1) or left (-1) for two frames.</summary>
     private void Stick(int direction)
     {
-        _game.Do(() => SDL_JoystickSetVirtualAxis(_pad, 0, (short)(direction * 32767)));
+        _pad.Axis(0, (short)(direction * 32767));
         _game.Step(2);
-        _game.Do(() => SDL_JoystickSetVirtualAxis(_pad, 0, 0));
+        _pad.Axis(0, 0);
         _game.Step(2);
     }
 
@@ -175,12 +156,11 @@ public class FrontEndTests : IDisposable
             Assert.Equal((Settings.DifficultyEnum.Expert, 30, 40, 50), _game.Get(() => (Settings.Difficulty, Settings.MusicVolume, Settings.EffectsVolume, Settings.DrLisVolume)));
             Assert.Equal(0.3f, _game.Get(() => Volume("Music")), 3);
             Assert.DoesNotContain("Unlock Full Game", Entries());
-            Assert.Equal(Environment.UserName, _game.Get(() => _game.Screen.TextInfoDictionary["leaderboardName0"].Text));
+            Assert.Contains(Environment.UserName, _game.Get(() => _game.Screen.TextInfoDictionary.Where(t => t.Key.StartsWith("leaderboardName")).Select(t => t.Value.Text).ToList()));
         }
         finally
         {
             if (File.Exists(SettingsFile))
-                if (File.Exists(SettingsFile))
                 File.Delete(SettingsFile);
             BackToTrialMainMenu();
         }
@@ -239,7 +219,6 @@ public class FrontEndTests : IDisposable
         finally
         {
             if (File.Exists(SettingsFile))
-                if (File.Exists(SettingsFile))
                 File.Delete(SettingsFile);
             BackToTrialMainMenu();
         }

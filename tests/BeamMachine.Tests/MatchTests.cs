@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
@@ -15,28 +14,16 @@ namespace BeamMachine.Tests;
 [Collection("game")]
 public class MatchTests : IDisposable
 {
-    private const string Sdl = "libSDL2-2.0.so.0";
-    [DllImport(Sdl)] private static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
-    [DllImport(Sdl)] private static extern int SDL_JoystickDetachVirtual(int deviceIndex);
-    [DllImport(Sdl)] private static extern IntPtr SDL_JoystickOpen(int deviceIndex);
-    [DllImport(Sdl)] private static extern void SDL_JoystickClose(IntPtr joystick);
-    [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
-    [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
     private const int A = 0, B = 1, Start = 6, LeftShoulder = 9, RightShoulder = 10, DPadDown = 12, LeftX = 0, LeftY = 1, TriggerLeft = 4, TriggerRight = 5;
 
     private readonly GameFixture _game;
-    private int _index;
-    private IntPtr _pad;
+    private readonly VirtualPad _pad;
 
     public MatchTests(GameFixture game)
     {
         _game = game;
-        _game.Do(() =>
-        {
-            _game.Game.TrialGamesPlayed = 0;
-            _index = SDL_JoystickAttachVirtual(1, 6, 21, 0);
-            _pad = SDL_JoystickOpen(_index);
-        });
+        _game.Do(() => _game.Game.TrialGamesPlayed = 0);
+        _pad = new VirtualPad(game);
         _game.StepUntil(() => GamePad.GetState(PlayerIndex.One).IsConnected, 30);
     }
 
@@ -46,25 +33,18 @@ public class MatchTests : IDisposable
         {
             Guide.SetTrialModeForTests(true);
             _game.Game.TrialGamesPlayed = 0;
-            SDL_JoystickClose(_pad);
-            SDL_JoystickDetachVirtual(_index);
         });
+        _pad.Dispose();
         _game.Step(5);
     }
 
-    private void Button(int button)
-    {
-        _game.Do(() => SDL_JoystickSetVirtualButton(_pad, button, 1));
-        _game.Step(2);
-        _game.Do(() => SDL_JoystickSetVirtualButton(_pad, button, 0));
-        _game.Step(2);
-    }
+    private void Button(int button) => _pad.Press(button);
 
     private void Axis(int axis, short value, int frames)
     {
-        _game.Do(() => SDL_JoystickSetVirtualAxis(_pad, axis, value));
+        _pad.Axis(axis, value);
         _game.Step(frames);
-        _game.Do(() => SDL_JoystickSetVirtualAxis(_pad, axis, 0));
+        _pad.Axis(axis, 0);
         _game.Step(2);
     }
 
@@ -137,9 +117,9 @@ public class MatchTests : IDisposable
     /// <summary>Holds the stick down until the player's pair has landed.</summary>
     private void Drop()
     {
-        _game.Do(() => SDL_JoystickSetVirtualAxis(_pad, LeftY, 32767));
+        _pad.Axis(LeftY, 32767);
         _game.StepUntil(() => Boards[0].CurrentState != BoardComponent.BoardState.BallsControlFall, 300);
-        _game.Do(() => SDL_JoystickSetVirtualAxis(_pad, LeftY, 0));
+        _pad.Axis(LeftY, 0);
     }
 
     /// <summary>Once the board waits for its next pair, fills it with gray balls up to the top: the pair can't come in.</summary>

@@ -1,5 +1,4 @@
 using System.Reflection;
-using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -15,30 +14,17 @@ namespace BeamMachine.Tests;
 [Collection("game")]
 public class MultiplayerTests : IDisposable
 {
-    private const string Sdl = "libSDL2-2.0.so.0";
-    [DllImport(Sdl)] private static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
-    [DllImport(Sdl)] private static extern int SDL_JoystickDetachVirtual(int deviceIndex);
-    [DllImport(Sdl)] private static extern IntPtr SDL_JoystickOpen(int deviceIndex);
-    [DllImport(Sdl)] private static extern void SDL_JoystickClose(IntPtr joystick);
-    [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
-    [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
     private const int A = 0, B = 1, Start = 6, DPadUp = 11;
 
     private readonly GameFixture _game;
-    private readonly List<(int Index, IntPtr Joystick)> _pads = new();
+    private readonly List<VirtualPad> _pads = new();
     private readonly ProfileStatData _ann = new ProfileStatData { ProfileName = "Ann" };
 
     public MultiplayerTests(GameFixture game)
     {
         _game = game;
-        _game.Do(() =>
-        {
-            for (int i = 0; i < 3; i++)
-            {
-                int index = SDL_JoystickAttachVirtual(1, 6, 21, 0);
-                _pads.Add((index, SDL_JoystickOpen(index)));
-            }
-        });
+        for (int i = 0; i < 3; i++)
+            _pads.Add(new VirtualPad(game));
         _game.StepUntil(() => GamePad.GetState(PlayerIndex.Three).IsConnected, 30);
     }
 
@@ -49,22 +35,13 @@ public class MultiplayerTests : IDisposable
             _game.Game.StatManagerComponent.StatData.Remove(_ann);
             for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
                 SignedInGamer.SignOut(i);
-            for (int i = _pads.Count - 1; i >= 0; i--)
-            {
-                SDL_JoystickClose(_pads[i].Joystick);
-                SDL_JoystickDetachVirtual(_pads[i].Index);
-            }
         });
+        for (int i = _pads.Count - 1; i >= 0; i--)
+            _pads[i].Dispose();
         _game.Step(5);
     }
 
-    private void Button(int pad, int button)
-    {
-        _game.Do(() => SDL_JoystickSetVirtualButton(_pads[pad].Joystick, button, 1));
-        _game.Step(2);
-        _game.Do(() => SDL_JoystickSetVirtualButton(_pads[pad].Joystick, button, 0));
-        _game.Step(2);
-    }
+    private void Button(int pad, int button) => _pads[pad].Press(button);
 
     private void ButtonUntil(int pad, int button, Func<bool> condition)
     {
@@ -79,9 +56,9 @@ public class MultiplayerTests : IDisposable
     /// <summary>Pushes the left stick to one side for some frames; Select Players takes one step a pad each 0.25 s.</summary>
     private void Stick(int pad, short x, int frames = 2)
     {
-        _game.Do(() => SDL_JoystickSetVirtualAxis(_pads[pad].Joystick, 0, x));
+        _pads[pad].Axis(0, x);
         _game.Step(frames);
-        _game.Do(() => SDL_JoystickSetVirtualAxis(_pads[pad].Joystick, 0, 0));
+        _pads[pad].Axis(0, 0);
         _game.Step(16);
     }
 

@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -13,18 +12,10 @@ namespace BeamMachine.Tests;
 [Collection("game")]
 public class StorageTests : IDisposable
 {
-    private const string SDL = "libSDL2-2.0.so.0";
-    [DllImport(SDL)] private static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
-    [DllImport(SDL)] private static extern int SDL_JoystickDetachVirtual(int index);
-    [DllImport(SDL)] private static extern IntPtr SDL_JoystickOpen(int index);
-    [DllImport(SDL)] private static extern void SDL_JoystickClose(IntPtr joystick);
-    [DllImport(SDL)] private static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
-    [DllImport(SDL)] private static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
 
     private const int A = 0, B = 1, Start = 6;
     private readonly GameFixture _game;
-    private int _padIndex;
-    private IntPtr _pad;
+    private readonly VirtualPad _pad;
     private readonly string _statsFile, _settingsFile;
 
     public StorageTests(GameFixture game)
@@ -35,7 +26,7 @@ public class StorageTests : IDisposable
         foreach (string file in new[] { _settingsFile, _statsFile })
             if (File.Exists(file))
                 File.Delete(file);
-        game.Do(() => { _padIndex = SDL_JoystickAttachVirtual(1, 6, 21, 0); _pad = SDL_JoystickOpen(_padIndex); });
+        _pad = new VirtualPad(game);
         game.StepUntil(() => GamePad.GetState(PlayerIndex.One).IsConnected, 30);
     }
 
@@ -43,19 +34,13 @@ public class StorageTests : IDisposable
 
     private string PromptText => _game.Get(() => SystemPrompt?.TextInfoDictionary["bodyText"].Text.Replace("\n", " "));
 
-    private void Pad(int button)
-    {
-        _game.Do(() => SDL_JoystickSetVirtualButton(_pad, button, 1));
-        _game.Step(2);
-        _game.Do(() => SDL_JoystickSetVirtualButton(_pad, button, 0));
-        _game.Step(2);
-    }
+    private void Pad(int button) => _pad.Press(button);
 
     private void Stick(short x)
     {
-        _game.Do(() => SDL_JoystickSetVirtualAxis(_pad, 0, x));
+        _pad.Axis(0, x);
         _game.Step(4);
-        _game.Do(() => SDL_JoystickSetVirtualAxis(_pad, 0, 0));
+        _pad.Axis(0, 0);
         _game.Step(2);
     }
 
@@ -91,7 +76,7 @@ public class StorageTests : IDisposable
     {
         _game.PressUntil(Keys.Enter, () => _game.Screen is Prompt);
         Assert.Equal("Autosave Warning", _game.Screen.Name);
-        _game.Do(() => SDL_JoystickSetVirtualButton(_pad, A, 1));
+        _pad.Set(A, true);
         if (whileLoading != null)
         {
             _game.StepUntil(() => StorageManager.Instance.IsLoading, 10);
@@ -128,7 +113,7 @@ public class StorageTests : IDisposable
         ToTitle();
         _game.PressUntil(Keys.Enter, () => _game.Screen is MainMenu);
         _game.WaitFor<MainMenu>();
-        _game.Do(() => { SDL_JoystickClose(_pad); SDL_JoystickDetachVirtual(_padIndex); });
+        _pad.Dispose();
         _game.Step(3);
     }
 

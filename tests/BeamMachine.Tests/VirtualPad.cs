@@ -1,0 +1,45 @@
+using System.Runtime.InteropServices;
+
+namespace BeamMachine.Tests;
+
+/// <summary>
+/// One of SDL's virtual game controllers, made in the test process on the game's thread. MonoGame's
+/// GamePad reads it as the next free PlayerIndex, so its input goes through the game's InputManager.
+/// Buttons and axes use SDL's game controller numbering (A 0, B 1, Start 6; left stick X 0, Y 1).
+/// </summary>
+public sealed class VirtualPad : IDisposable
+{
+    private const string Sdl = "libSDL2-2.0.so.0";
+    [DllImport(Sdl)] private static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+    [DllImport(Sdl)] private static extern int SDL_JoystickDetachVirtual(int deviceIndex);
+    [DllImport(Sdl)] private static extern IntPtr SDL_JoystickOpen(int deviceIndex);
+    [DllImport(Sdl)] private static extern void SDL_JoystickClose(IntPtr joystick);
+    [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+    [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
+
+    private readonly GameFixture _game;
+    private int _index;
+    private IntPtr _joystick;
+
+    public VirtualPad(GameFixture game)
+    {
+        _game = game;
+        // Type 1 is a game controller: 6 axes, 21 buttons.
+        game.Do(() => _joystick = SDL_JoystickOpen(_index = SDL_JoystickAttachVirtual(1, 6, 21, 0)));
+    }
+
+    public void Set(int button, bool down) => _game.Do(() => SDL_JoystickSetVirtualButton(_joystick, button, (byte)(down ? 1 : 0)));
+
+    public void Axis(int axis, short value) => _game.Do(() => SDL_JoystickSetVirtualAxis(_joystick, axis, value));
+
+    /// <summary>Holds the button down for two frames, then lets it go for two.</summary>
+    public void Press(int button)
+    {
+        Set(button, true);
+        _game.Step(2);
+        Set(button, false);
+        _game.Step(2);
+    }
+
+    public void Dispose() => _game.Do(() => { SDL_JoystickClose(_joystick); SDL_JoystickDetachVirtual(_index); });
+}
