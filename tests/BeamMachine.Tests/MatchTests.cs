@@ -316,38 +316,13 @@ public class MatchTests : IDisposable
     }
 
     /// <summary>OK on prompts, Start on loading screens, until the title screen is up.</summary>
-    private void ToTitle()
-    {
-        var sic = _game.Game.SceneInterfaceController;
-        for (int i = 0; i < 300 && !_game.Get(() => _game.Screen is TitleScreen && sic.Prompt == null && sic.LoadingScreen == null); i++)
-        {
-            if (_game.Get(() => sic.Prompt != null))
-                Button(A);
-            else if (_game.Get(() => sic.LoadingScreen != null && sic.CanSkipTips))
-                Button(Start);
-            else
-                _game.Step();
-        }
-        Assert.IsType<TitleScreen>(_game.Screen);
-    }
-
-    private void ButtonUntil(int button, Func<bool> condition)
-    {
-        for (int i = 0; i < 20 && !_game.Get(condition); i++)
-        {
-            Button(button);
-            _game.Step(5);
-        }
-        Assert.True(_game.Get(condition));
-    }
-
     [Fact]
     public void ArcadeFromAStartingLevelToTheRank()
     {
         // The full game, a gamer signed in on the pad: the sign-in change sends the game back to
         // the title, whose full-game path (autosave warning, storage) leads to the main menu.
         _game.Do(() => { Guide.SetTrialModeForTests(false); SignedInGamer.SignIn(PlayerIndex.One, "Tester"); });
-        ToTitle();
+        _pad.ToTitle();
         _game.PressUntil(Keys.Enter, () => _game.Screen is Prompt);
         Button(A);
         _game.WaitFor<MainMenu>();
@@ -391,12 +366,12 @@ public class MatchTests : IDisposable
         _game.Do(() => game.CurrentArcadeLevel = MatchResultsScreen.MAX_ARCADE_LEVEL);
         results = Lose(1);
         Assert.Equal("Congratulations!", _game.Get(() => results.TextInfoDictionary["congratulationsText"].Text));
-        ButtonUntil(A, () => results.TextInfoDictionary.ContainsKey("score"));
-        ButtonUntil(A, () => results.TextInfoDictionary.ContainsKey("rankNumber"));
+        _pad.PressUntil(A, () => results.TextInfoDictionary.ContainsKey("score"));
+        _pad.PressUntil(A, () => results.TextInfoDictionary.ContainsKey("rankNumber"));
         StatManagerComponent stats = _game.Game.StatManagerComponent;
         Assert.Equal(_game.Get(() => Field<int>(results, "_finalScore")), _game.Get(() => stats.GetArcadeHighScore(0)));
         Assert.Equal(_game.Get(() => stats.GetArcadeRank().ToString()), _game.Get(() => results.TextInfoDictionary["rankNumber"].Text));
-        ButtonUntil(B, () => Loading != null);
+        _pad.PressUntil(B, () => Loading != null);
         SkipTips();
         _game.WaitFor<MainMenu>();
 
@@ -406,7 +381,7 @@ public class MatchTests : IDisposable
             _game.Game.DoSaveGame = false;
             SignedInGamer.SignOut(PlayerIndex.One);
         });
-        ToTitle();
+        _pad.ToTitle();
         _game.PressUntil(Keys.Enter, () => _game.Screen is MainMenu);
         _game.WaitFor<MainMenu>();
     }

@@ -43,16 +43,6 @@ public class MultiplayerTests : IDisposable
 
     private void Button(int pad, int button) => _pads[pad].Press(button);
 
-    private void ButtonUntil(int pad, int button, Func<bool> condition)
-    {
-        for (int i = 0; i < 10 && !_game.Get(condition); i++)
-        {
-            Button(pad, button);
-            _game.Step(10);
-        }
-        Assert.True(_game.Get(condition));
-    }
-
     /// <summary>Pushes the left stick to one side for some frames; Select Players takes one step a pad each 0.25 s.</summary>
     private void Stick(int pad, short x, int frames = 2)
     {
@@ -109,7 +99,7 @@ public class MultiplayerTests : IDisposable
         Button(1, Start);
         _game.WaitFor<PauseMenu>(120);
         MenuSystem menu = _game.Screen.Menu;
-        ButtonUntil(1, DPadUp, () => menu.HighlightedEntry == 2);
+        _pads[1].PressUntil(DPadUp, () => menu.HighlightedEntry == 2);
         Button(1, A);
         _game.WaitFor<Prompt>(120);
         Button(1, A);

@@ -48,20 +48,6 @@ public class StorageTests : IDisposable
     /// OK on the prompt, Start on the loading screen once its tips may be skipped, until the title
     /// screen is up.
     /// </summary>
-    private void ToTitle()
-    {
-        for (int i = 0; i < 300 && !(_game.Screen is TitleScreen && _game.Get(() => SystemPrompt == null && BeamMachineGame.Instance.SceneInterfaceController.LoadingScreen == null)); i++)
-        {
-            if (SystemPrompt != null)
-                Pad(A);
-            else if (_game.Get(() => BeamMachineGame.Instance.SceneInterfaceController.LoadingScreen != null && BeamMachineGame.Instance.SceneInterfaceController.CanSkipTips))
-                Pad(Start);
-            else
-                _game.Step();
-        }
-        Assert.IsType<TitleScreen>(_game.Screen);
-    }
-
     private static List<ProfileStatData> ReadStats(string file)
     {
         using FileStream stream = File.OpenRead(file);
@@ -98,7 +84,7 @@ public class StorageTests : IDisposable
         _game.Do(() => { Guide.SetTrialModeForTests(false); SignedInGamer.SignIn(PlayerIndex.One, "Tester"); });
         _game.Step();
         Assert.Equal("SIGN IN CHANGE", SystemPrompt?.Name);
-        ToTitle();
+        _pad.ToTitle();
         TitleToMainMenu(whileLoading);
     }
 
@@ -110,7 +96,7 @@ public class StorageTests : IDisposable
             BeamMachineGame.Instance.DoSaveGame = false;
             SignedInGamer.SignOut(PlayerIndex.One);
         });
-        ToTitle();
+        _pad.ToTitle();
         _game.PressUntil(Keys.Enter, () => _game.Screen is MainMenu);
         _game.WaitFor<MainMenu>();
         _pad.Dispose();
@@ -204,7 +190,7 @@ public class StorageTests : IDisposable
         _game.Do(() => SignedInGamer.SignOut(PlayerIndex.One));
         _game.Step();
         Assert.Equal("SIGN IN CHANGE", SystemPrompt?.Name);
-        ToTitle();
+        _pad.ToTitle();
         Assert.Equal(-1, _game.Get(() => BeamMachineGame.Instance.ActiveController));
     }
 
@@ -214,7 +200,7 @@ public class StorageTests : IDisposable
         // A signed-in trial player gets the purchase check.
         _game.Do(() => SignedInGamer.SignIn(PlayerIndex.One, "Tester"));
         _game.Step();
-        ToTitle();
+        _pad.ToTitle();
         _game.PressUntil(Keys.Enter, () => _game.Screen is MainMenu);
         _game.WaitFor<MainMenu>();
         Pad(A);

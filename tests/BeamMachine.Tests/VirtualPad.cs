@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using WeltaLia;
 
 namespace BeamMachine.Tests;
 
@@ -39,6 +40,36 @@ public sealed class VirtualPad : IDisposable
         _game.Step(2);
         Set(button, false);
         _game.Step(2);
+    }
+
+    /// <summary>Presses the button every few frames until the condition holds.</summary>
+    public void PressUntil(int button, Func<bool> condition, int maxPresses = 20)
+    {
+        for (int i = 0; i < maxPresses && !_game.Get(condition); i++)
+        {
+            Press(button);
+            _game.Step(10);
+        }
+        Assert.True(_game.Get(condition));
+    }
+
+    /// <summary>
+    /// Answers each prompt with A and leaves each loading screen's tips with Start until the title
+    /// screen shows on its own.
+    /// </summary>
+    public void ToTitle()
+    {
+        SceneInterfaceController controller = _game.Game.SceneInterfaceController;
+        for (int i = 0; i < 300 && !_game.Get(() => _game.Screen is TitleScreen && controller.Prompt == null && controller.LoadingScreen == null); i++)
+        {
+            if (_game.Get(() => controller.Prompt != null))
+                Press(0);
+            else if (_game.Get(() => controller.LoadingScreen != null && controller.CanSkipTips))
+                Press(6);
+            else
+                _game.Step();
+        }
+        Assert.IsType<TitleScreen>(_game.Screen);
     }
 
     public void Dispose() => _game.Do(() => { SDL_JoystickClose(_joystick); SDL_JoystickDetachVirtual(_index); });
