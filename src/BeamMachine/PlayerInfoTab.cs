@@ -58,6 +58,8 @@ namespace BeamMachine
         public void UpdatePlayerInfo(int controllerIndex)
         {
             ClearPlayerInfo();
+            // The side's player needs a stat record before the match's end records to it.
+            BeamMachineGame.Instance.StatManagerComponent.InitializeProfileStatData(controllerIndex);
             _owner.DynamicSpriteInfoDictionary[_key] = _tab;
             _owner.DynamicSpriteInfoDictionary[_key + "Picture"] = _picture;
             _owner.TextInfoDictionary[_key + "Gamertag"] = _gamertagText;

@@ -99,7 +99,7 @@ public class MatchTests : IDisposable
     private static int _keys;
 
     /// <summary>Lays balls on a board as a landed pair leaves them: rows of B R G P Y (colours) and X (gray), '.' empty.</summary>
-    private static void Lay(BoardComponent board, int y, string row)
+    internal static void Lay(BoardComponent board, int y, string row)
     {
         for (int x = 0; x < row.Length; x++)
         {

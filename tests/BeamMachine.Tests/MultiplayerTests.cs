@@ -14,11 +14,12 @@ namespace BeamMachine.Tests;
 [Collection("game")]
 public class MultiplayerTests : IDisposable
 {
-    private const int A = 0, B = 1, Start = 6, DPadUp = 11;
+    private const int A = 0, B = 1, Start = 6;
 
     private readonly GameFixture _game;
     private readonly List<VirtualPad> _pads = new();
     private readonly ProfileStatData _ann = new ProfileStatData { ProfileName = "Ann" };
+    private readonly List<ProfileStatData> _statsBefore;
 
     public MultiplayerTests(GameFixture game)
     {
@@ -26,13 +27,15 @@ public class MultiplayerTests : IDisposable
         for (int i = 0; i < 3; i++)
             _pads.Add(new VirtualPad(game));
         _game.StepUntil(() => GamePad.GetState(PlayerIndex.Three).IsConnected, 30);
+        _statsBefore = _game.Get(() => _game.Game.StatManagerComponent.StatData.ToList());
     }
 
     public void Dispose()
     {
         _game.Do(() =>
         {
-            _game.Game.StatManagerComponent.StatData.Remove(_ann);
+            // Records made during the test are removed.
+            _game.Game.StatManagerComponent.StatData.RemoveAll(p => !_statsBefore.Contains(p));
             for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
                 SignedInGamer.SignOut(i);
         });
@@ -69,40 +72,86 @@ public class MultiplayerTests : IDisposable
     private bool NemesisBannerShown(Screen screen) =>
         _game.Get(() => screen.DynamicSpriteInfoDictionary.TryGetValue("nemesisBattle", out SpriteInfo s) && s.Visible);
 
-    [Fact]
-    public void TwoPadsJoinReadyAndPlayEachOther()
+    /// <summary>Holds the pad's stick down until its board's pair is down, then fills the board with gray balls: the next pair can't come in.</summary>
+    private MatchResultsScreen Lose(int board, int pad)
     {
-        // Earlier tests' games count against the trial, whose limit would end this one at Trial End.
-        _game.Do(() => _game.Game.TrialGamesPlayed = 0);
+        BoardComponent b = _game.Get(() => GameManager.Instance.Boards[board]);
+        _game.StepUntil(() => b.CurrentState == BoardComponent.BoardState.BallsControlFall, 600);
+        _pads[pad].Axis(1, 32767);
+        _game.StepUntil(() => b.CurrentState == BoardComponent.BoardState.DropBalls, 1200);
+        _pads[pad].Axis(1, 0);
+        _game.Do(() => { for (int y = 0; y < 12; y++) MatchTests.Lay(b, y, "XXXXXX"); });
+        return _game.WaitFor<MatchResultsScreen>(600);
+    }
+
+    private void SkipTips()
+    {
+        _game.StepUntil(() => _game.Game.SceneInterfaceController.LoadingScreen?.TextInfoDictionary.ContainsKey("tipBody") == true, 120);
+        _game.StepUntil(() => _game.Game.SceneInterfaceController.CanSkipTips, 600);
+        Button(0, Start);
+    }
+
+    [Fact]
+    public void TwoGamersJoinPlayEachOtherToTheResultsAndRematch()
+    {
+        // Earlier tests' games count against the trial; this match and its rematch are its two games.
+        _game.Do(() =>
+        {
+            _game.Game.TrialGamesPlayed = 0;
+            SignedInGamer.SignIn(PlayerIndex.Two, "Kim");
+            SignedInGamer.SignIn(PlayerIndex.Three, "Lou");
+        });
         OpenSelectPlayers();
-        Stick(0, -32767);
-        Stick(1, 32767);
-        Button(0, A);
+        Stick(1, -32767);
+        Stick(2, 32767);
         Button(1, A);
-        Button(1, Start);
+        Button(2, A);
+        Button(2, Start);
 
         _game.StepUntil(() => _game.Game.SceneInterfaceController.CurrentInterface is GameplayScreenGroup
             && _game.Game.SceneInterfaceController.LoadingScreen?.TextInfoDictionary["screenName"].Text == "Press Start To Play", 600);
-        Button(0, Start);
-        _game.WaitFor<TwoBoardPlayScreen>(300);
-        Assert.Equal(new[] { 0, 1 }, _game.Get(() => GameManager.Instance.Boards.Select(b => (b.Controller as PlayerController)?.PlayerIndex ?? -1).ToArray()));
+        Button(1, Start);
+        TwoBoardPlayScreen play = _game.WaitFor<TwoBoardPlayScreen>(300);
+        Assert.Equal(new[] { 1, 2 }, _game.Get(() => GameManager.Instance.Boards.Select(b => (b.Controller as PlayerController)?.PlayerIndex ?? -1).ToArray()));
         // Each pad steers its own board's falling pair: the right pad's stick moves only the right pair.
         _game.StepUntil(() => GameManager.Instance.Boards.All(b => b.CurrentState == BoardComponent.BoardState.BallsControlFall), 300);
         float[] X() => _game.Get(() => GameManager.Instance.Boards.Select(b => b.ControlledFallGroup.Balls[0].BallSpriteInfo.Position.X).ToArray());
         float[] before = X();
-        Stick(1, -32767, 20);
+        Stick(2, -32767, 20);
         float[] after = X();
         Assert.Equal(before[0], after[0]);
         Assert.True(after[1] < before[1]);
 
-        // Start in play opens the pause menu; up wraps to its last entry, Quit to Main Menu, and A confirms the prompt.
-        Button(1, Start);
-        _game.WaitFor<PauseMenu>(120);
-        MenuSystem menu = _game.Screen.Menu;
-        _pads[1].PressUntil(DPadUp, () => menu.HighlightedEntry == 2);
+        // Lou's board fills: the results record Kim's win and Lou's loss, each against the other.
+        string Hud(string key) => _game.Get(() => play.TextInfoDictionary[key].Text);
+        string Record(string name) => _game.Get(() =>
+        {
+            ProfileStatData p = _game.Game.StatManagerComponent.StatData.Single(s => s.ProfileName == name);
+            VersusPlayerStats v = p.VersusStats.Single();
+            return $"{p.Wins}/{p.Losses} {v.PlayerName} {v.WinsVersus}/{v.LossesVersus}";
+        });
+        Lose(1, 2);
+        Assert.Equal(("1 / 0", "0 / 1"), (Hud("leftBoardRecord"), Hud("rightBoardRecord")));
+        Assert.Equal(("1/0 Lou 1/0", "0/1 Kim 0/1"), (Record("Kim"), Record("Lou")));
+
+        // A: the rematch, which Kim loses. Then B: the trial's two games are over.
         Button(1, A);
-        _game.WaitFor<Prompt>(120);
-        Button(1, A);
+        _game.WaitFor<TwoBoardPlayScreen>(300);
+        Lose(0, 1);
+        Assert.Equal(("1/1 Lou 1/1", "1/1 Kim 1/1"), (Record("Kim"), Record("Lou")));
+        Button(1, B);
+        SkipTips();
+        _game.WaitFor<TrialEndScreen>(120);
+        // Trial End watches no sign-ins or sign-outs: Kim and Lou leave without a sign-in change,
+        // and the title screen sets the active pad's watch afresh.
+        _game.Do(() =>
+        {
+            SignedInGamer.SignOut(PlayerIndex.Two);
+            SignedInGamer.SignOut(PlayerIndex.Three);
+            _game.Game.SceneInterfaceController.NextInterface = new FrontEndScreenGroup("title screen", true, _game.Game.GraphicsDeviceManager);
+        });
+        _pads[0].ToTitle();
+        _game.PressUntil(Keys.Enter, () => _game.Screen is MainMenu);
         _game.WaitFor<MainMenu>();
     }
 
