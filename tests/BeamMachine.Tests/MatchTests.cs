@@ -14,7 +14,7 @@ namespace BeamMachine.Tests;
 [Collection("game")]
 public class MatchTests : IDisposable
 {
-    private const int A = 0, B = 1, Start = 6, LeftShoulder = 9, RightShoulder = 10, DPadDown = 12, LeftX = 0, LeftY = 1, TriggerLeft = 4, TriggerRight = 5;
+    private const int A = 0, B = 1, Start = 6, LeftShoulder = 9, RightShoulder = 10, DPadDown = 12, LeftX = 0, TriggerLeft = 4, TriggerRight = 5;
 
     private readonly GameFixture _game;
     private readonly VirtualPad _pad;
@@ -82,15 +82,8 @@ public class MatchTests : IDisposable
         Choose(_game.Get(() => _game.Screen.Menu.MenuEntries.Count - 1));
         _game.WaitFor<Prompt>(120);
         Button(A);
-        SkipTips();
+        _pad.SkipTips();
         _game.WaitFor<MainMenu>();
-    }
-
-    private void SkipTips()
-    {
-        _game.StepUntil(() => Loading?.TextInfoDictionary.ContainsKey("tipBody") == true, 120);
-        _game.StepUntil(() => _game.Game.SceneInterfaceController.CanSkipTips, 600);
-        Button(Start);
     }
 
     private static T Field<T>(object o, string name) =>
@@ -114,26 +107,23 @@ public class MatchTests : IDisposable
         }
     }
 
-    /// <summary>Holds the stick down until the player's pair has landed.</summary>
-    private void Drop()
+    /// <summary>
+    /// Once the board waits for its next pair, fills it with gray balls up to the top: the pair
+    /// can't come in. A player's pad first drops the pair that is falling.
+    /// </summary>
+    internal static MatchResultsScreen Lose(GameFixture game, BoardComponent board, VirtualPad pad = null)
     {
-        _pad.Axis(LeftY, 32767);
-        _game.StepUntil(() => Boards[0].CurrentState != BoardComponent.BoardState.BallsControlFall, 300);
-        _pad.Axis(LeftY, 0);
+        if (pad != null)
+        {
+            game.StepUntil(() => board.CurrentState == BoardComponent.BoardState.BallsControlFall, 600);
+            pad.Drop(board);
+        }
+        game.StepUntil(() => board.CurrentState == BoardComponent.BoardState.DropBalls, 1200);
+        game.Do(() => { for (int y = 0; y < 12; y++) Lay(board, y, "XXXXXX"); });
+        return game.WaitFor<MatchResultsScreen>(600);
     }
 
-    /// <summary>Once the board waits for its next pair, fills it with gray balls up to the top: the pair can't come in.</summary>
-    private MatchResultsScreen Lose(int board)
-    {
-        if (board == 0)
-        {
-            _game.StepUntil(() => Boards[0].CurrentState == BoardComponent.BoardState.BallsControlFall, 600);
-            Drop();
-        }
-        _game.StepUntil(() => Boards[board].CurrentState == BoardComponent.BoardState.DropBalls, 1200);
-        _game.Do(() => { for (int y = 0; y < 12; y++) Lay(Boards[board], y, "XXXXXX"); });
-        return _game.WaitFor<MatchResultsScreen>(600);
-    }
+    private MatchResultsScreen Lose(int board) => Lose(_game, Boards[board], board == 0 ? _pad : null);
 
     [Fact]
     public void QuickPlayMatchAgainstCom()
@@ -190,7 +180,7 @@ public class MatchTests : IDisposable
             Lay(me, 10, "BR...Y");
             Lay(me, 11, "BR...Y");
         });
-        Drop();
+        _pad.Drop(me);
         _game.StepUntil(() => me.ConnectionGroups.Count == 4, 30);
         ConnectionGroup gold = _game.Get(() => me.ConnectionGroups.Single(g => g.NumBalls == 2 && ((BallComponent)g.Connections[0].Tiles[0].Object).Type == BallType.Gold));
         Cue hum = _game.Get(() => Field<Cue>(gold.Connections[0], "_hum"));
@@ -233,10 +223,10 @@ public class MatchTests : IDisposable
         Assert.Equal(260, _game.Get(() => results.TextInfoDictionary["loser"].Position.X));
         Assert.Equal(("1 / 1", "1 / 1"), (Hud("leftBoardRecord"), Hud("rightBoardRecord")));
         Button(B);
-        SkipTips();
+        _pad.SkipTips();
         _game.WaitFor<TrialEndScreen>(60);
         _game.Do(() => _game.Game.SceneInterfaceController.NextInterface = new FrontEndScreenGroup("Main Menu", true, _game.Game.GraphicsDeviceManager));
-        SkipTips();
+        _pad.SkipTips();
         _game.WaitFor<MainMenu>();
     }
 
@@ -285,7 +275,7 @@ public class MatchTests : IDisposable
         BoardComponent me = Boards[0];
         _game.StepUntil(() => me.CurrentState == BoardComponent.BoardState.BallsControlFall, 600);
         _game.Do(() => Lay(me, 11, "YY...."));
-        Drop();
+        _pad.Drop(me);
         _game.StepUntil(() => me.ConnectionGroups.Count > 0, 30);
 
         // The light of the two golds' group, found by the light manager, is marked where the balls are.
@@ -372,7 +362,7 @@ public class MatchTests : IDisposable
         Assert.Equal(_game.Get(() => Field<int>(results, "_finalScore")), _game.Get(() => stats.GetArcadeHighScore(0)));
         Assert.Equal(_game.Get(() => stats.GetArcadeRank().ToString()), _game.Get(() => results.TextInfoDictionary["rankNumber"].Text));
         _pad.PressUntil(B, () => Loading != null);
-        SkipTips();
+        _pad.SkipTips();
         _game.WaitFor<MainMenu>();
 
         _game.Do(() =>

@@ -72,25 +72,6 @@ public class MultiplayerTests : IDisposable
     private bool NemesisBannerShown(Screen screen) =>
         _game.Get(() => screen.DynamicSpriteInfoDictionary.TryGetValue("nemesisBattle", out SpriteInfo s) && s.Visible);
 
-    /// <summary>Holds the pad's stick down until its board's pair is down, then fills the board with gray balls: the next pair can't come in.</summary>
-    private MatchResultsScreen Lose(int board, int pad)
-    {
-        BoardComponent b = _game.Get(() => GameManager.Instance.Boards[board]);
-        _game.StepUntil(() => b.CurrentState == BoardComponent.BoardState.BallsControlFall, 600);
-        _pads[pad].Axis(1, 32767);
-        _game.StepUntil(() => b.CurrentState == BoardComponent.BoardState.DropBalls, 1200);
-        _pads[pad].Axis(1, 0);
-        _game.Do(() => { for (int y = 0; y < 12; y++) MatchTests.Lay(b, y, "XXXXXX"); });
-        return _game.WaitFor<MatchResultsScreen>(600);
-    }
-
-    private void SkipTips()
-    {
-        _game.StepUntil(() => _game.Game.SceneInterfaceController.LoadingScreen?.TextInfoDictionary.ContainsKey("tipBody") == true, 120);
-        _game.StepUntil(() => _game.Game.SceneInterfaceController.CanSkipTips, 600);
-        Button(0, Start);
-    }
-
     [Fact]
     public void TwoGamersJoinPlayEachOtherToTheResultsAndRematch()
     {
@@ -130,17 +111,17 @@ public class MultiplayerTests : IDisposable
             VersusPlayerStats v = p.VersusStats.Single();
             return $"{p.Wins}/{p.Losses} {v.PlayerName} {v.WinsVersus}/{v.LossesVersus}";
         });
-        Lose(1, 2);
+        MatchTests.Lose(_game, _game.Get(() => GameManager.Instance.Boards[1]), _pads[2]);
         Assert.Equal(("1 / 0", "0 / 1"), (Hud("leftBoardRecord"), Hud("rightBoardRecord")));
         Assert.Equal(("1/0 Lou 1/0", "0/1 Kim 0/1"), (Record("Kim"), Record("Lou")));
 
         // A: the rematch, which Kim loses. Then B: the trial's two games are over.
         Button(1, A);
         _game.WaitFor<TwoBoardPlayScreen>(300);
-        Lose(0, 1);
+        MatchTests.Lose(_game, _game.Get(() => GameManager.Instance.Boards[0]), _pads[1]);
         Assert.Equal(("1/1 Lou 1/1", "1/1 Kim 1/1"), (Record("Kim"), Record("Lou")));
         Button(1, B);
-        SkipTips();
+        _pads[0].SkipTips();
         _game.WaitFor<TrialEndScreen>(120);
         // Trial End watches no sign-ins or sign-outs: Kim and Lou leave without a sign-in change,
         // and the title screen sets the active pad's watch afresh.

@@ -53,6 +53,23 @@ public sealed class VirtualPad : IDisposable
         Assert.True(_game.Get(condition));
     }
 
+    /// <summary>Holds the stick down until the board's falling pair has landed.</summary>
+    public void Drop(BoardComponent board)
+    {
+        Axis(1, 32767);
+        _game.StepUntil(() => board.CurrentState != BoardComponent.BoardState.BallsControlFall, 300);
+        Axis(1, 0);
+    }
+
+    /// <summary>Waits until a loading screen's tips can be skipped, then presses Start.</summary>
+    public void SkipTips()
+    {
+        SceneInterfaceController controller = _game.Game.SceneInterfaceController;
+        _game.StepUntil(() => controller.LoadingScreen?.TextInfoDictionary.ContainsKey("tipBody") == true, 120);
+        _game.StepUntil(() => controller.CanSkipTips, 600);
+        Press(6);
+    }
+
     /// <summary>
     /// Answers each prompt with A and leaves each loading screen's tips with Start until the title
     /// screen shows on its own.
