@@ -121,8 +121,7 @@ public class FrontEndTests : IDisposable
         if (!(_game.Screen is MainMenu))
             _game.WaitFor<MainMenu>();
         BackTo<TitleScreen>();
-        _game.PressUntil(Keys.Enter, () => _game.Screen is MainMenu);
-        _game.WaitFor<MainMenu>();
+        _game.PressEnterToMainMenu();
     }
 
     [Fact]

@@ -50,6 +50,12 @@ public sealed class GameFixture : IDisposable
         // Every test starts from the main menu of the trial game, with nobody signed in, and
         // leaves the game there.
         WaitFor<TitleScreen>();
+        PressEnterToMainMenu();
+    }
+
+    /// <summary>From the title screen of the trial, Enter until the main menu is active.</summary>
+    public void PressEnterToMainMenu()
+    {
         PressUntil(Keys.Enter, () => Screen is MainMenu);
         WaitFor<MainMenu>();
     }

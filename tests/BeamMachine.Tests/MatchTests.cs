@@ -364,15 +364,6 @@ public class MatchTests : IDisposable
         _pad.PressUntil(B, () => Loading != null);
         _pad.SkipTips();
         _game.WaitFor<MainMenu>();
-
-        _game.Do(() =>
-        {
-            Guide.SetTrialModeForTests(true);
-            _game.Game.DoSaveGame = false;
-            SignedInGamer.SignOut(PlayerIndex.One);
-        });
-        _pad.ToTitle();
-        _game.PressUntil(Keys.Enter, () => _game.Screen is MainMenu);
-        _game.WaitFor<MainMenu>();
+        _pad.ToTrialMainMenu();
     }
 }

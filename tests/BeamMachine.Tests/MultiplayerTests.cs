@@ -132,8 +132,7 @@ public class MultiplayerTests : IDisposable
             _game.Game.SceneInterfaceController.NextInterface = new FrontEndScreenGroup("title screen", true, _game.Game.GraphicsDeviceManager);
         });
         _pads[0].ToTitle();
-        _game.PressUntil(Keys.Enter, () => _game.Screen is MainMenu);
-        _game.WaitFor<MainMenu>();
+        _game.PressEnterToMainMenu();
     }
 
     [Fact]

@@ -90,15 +90,7 @@ public class StorageTests : IDisposable
 
     public void Dispose()
     {
-        _game.Do(() =>
-        {
-            Guide.SetTrialModeForTests(true);
-            BeamMachineGame.Instance.DoSaveGame = false;
-            SignedInGamer.SignOut(PlayerIndex.One);
-        });
-        _pad.ToTitle();
-        _game.PressUntil(Keys.Enter, () => _game.Screen is MainMenu);
-        _game.WaitFor<MainMenu>();
+        _pad.ToTrialMainMenu();
         _pad.Dispose();
         _game.Step(3);
     }
@@ -201,8 +193,7 @@ public class StorageTests : IDisposable
         _game.Do(() => SignedInGamer.SignIn(PlayerIndex.One, "Tester"));
         _game.Step();
         _pad.ToTitle();
-        _game.PressUntil(Keys.Enter, () => _game.Screen is MainMenu);
-        _game.WaitFor<MainMenu>();
+        _game.PressEnterToMainMenu();
         Pad(A);
         _game.WaitFor<SinglePlayerMenu>();
         _game.Step(30);

@@ -1,4 +1,6 @@
 using System.Runtime.InteropServices;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using WeltaLia;
 
 namespace BeamMachine.Tests;
@@ -87,6 +89,22 @@ public sealed class VirtualPad : IDisposable
                 _game.Step();
         }
         Assert.IsType<TitleScreen>(_game.Screen);
+    }
+
+    /// <summary>
+    /// Back to the trial's main menu, not saving and with nobody signed in on pad 1, through the
+    /// title screen.
+    /// </summary>
+    public void ToTrialMainMenu()
+    {
+        _game.Do(() =>
+        {
+            Guide.SetTrialModeForTests(true);
+            _game.Game.DoSaveGame = false;
+            SignedInGamer.SignOut(PlayerIndex.One);
+        });
+        ToTitle();
+        _game.PressEnterToMainMenu();
     }
 
     public void Dispose() => _game.Do(() => { SDL_JoystickClose(_joystick); SDL_JoystickDetachVirtual(_index); });
