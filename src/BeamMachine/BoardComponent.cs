@@ -235,7 +235,7 @@ namespace BeamMachine
         public virtual void Update(GameTime gametime)
         {
             // The frame's elapsed time in seconds. For example, a 16 ms frame gives 0.016.
-            float elapsedTimeMS = (float) gametime.ElapsedGameTime.Milliseconds;
+            float elapsedTimeMS = (float) gametime.ElapsedGameTime.TotalMilliseconds;
             float elapsedTime = elapsedTimeMS / 1000f;
 
             // The lights and siren start only once, on the first frame with gray balls pending.
@@ -831,7 +831,7 @@ namespace BeamMachine
 
         private void _RotateGrayBallLights( GameTime gametime )
         {
-            float elapsedTimeMS = (float) gametime.ElapsedGameTime.Milliseconds;
+            float elapsedTimeMS = (float) gametime.ElapsedGameTime.TotalMilliseconds;
             // The lights turn one radian every 50 ms, which is 20 radians per second.
             _currentRotation += elapsedTimeMS / 50;
 

@@ -160,7 +160,7 @@ namespace BeamMachine
             if (GameManager.Instance.GameType == GameManager.GameTypeEnum.Arcade)
             {
                 //update the timer
-                _timer -= (gametime.ElapsedGameTime.Milliseconds / 1000.0f);
+                _timer -= ((float)gametime.ElapsedGameTime.TotalMilliseconds / 1000.0f);
 
                 // Once the completion sequence starts, the continue/next-level logic below must
                 // not run. _timerText has been removed or was never created, and _timer no longer

@@ -125,7 +125,7 @@ namespace BeamMachine
         {
             // Accumulates every frame, even while no option is being edited, so the first push
             // after selecting an option steps at once.
-            _timeSinceLastScroll += e.GameTime.ElapsedGameTime.Milliseconds;
+            _timeSinceLastScroll += (int)e.GameTime.ElapsedGameTime.TotalMilliseconds;
 
             PlayerIndex player = (PlayerIndex)BeamMachineGame.Instance.ActiveController;
 

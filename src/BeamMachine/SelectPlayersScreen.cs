@@ -258,9 +258,7 @@ namespace BeamMachine
 
         public override void Update(GameTime gametime)
         {
-            // Only the Milliseconds component is used, so a frame of 1.2 s counts as 0.2 s. Each
-            // frame is normally well under a second.
-            float dt = (float)gametime.ElapsedGameTime.Milliseconds;
+            float dt = (float)gametime.ElapsedGameTime.TotalMilliseconds;
             dt /= 1000.0f;
 
             for (int i = 0; i < _timesSinceLastMove.Length; ++i)

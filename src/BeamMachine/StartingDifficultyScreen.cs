@@ -183,7 +183,7 @@ namespace BeamMachine
 
             // Added after the checks, so a step taken on this call uses time up to the previous
             // call. After an idle pause, the first push steps at once.
-            _timeSinceLastScroll += args.GameTime.ElapsedGameTime.Milliseconds / 1000f;
+            _timeSinceLastScroll += (float)args.GameTime.ElapsedGameTime.TotalMilliseconds / 1000f;
         }
         void _DecreaseDifficulty()
         {

@@ -294,9 +294,7 @@ namespace BeamMachine
 
         protected void TransitionOn(GameTime gametime)
         {
-            // Only the millisecond component of the frame time is used, so this is correct only
-            // for frames under one second.
-            float elapsed = gametime.ElapsedGameTime.Milliseconds;
+            float elapsed = (float)gametime.ElapsedGameTime.TotalMilliseconds;
             // The handler removes itself once the animation reports done, i.e. returns false.
             if(!_HandleTransitionOn(elapsed/1000))
             {
@@ -306,7 +304,7 @@ namespace BeamMachine
 
         protected void TransitionOff(GameTime gametime)
         {
-            float elapsed = gametime.ElapsedGameTime.Milliseconds;
+            float elapsed = (float)gametime.ElapsedGameTime.TotalMilliseconds;
             if(!_HandleTransitionOff(elapsed/1000))
             {
                 _transitionOff-=TransitionOff;
