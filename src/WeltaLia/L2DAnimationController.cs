@@ -35,9 +35,7 @@ namespace WeltaLia
                 //UV coordinates
                 if (pair.Value is AnimatedSpriteInfo)
                 {
-                    // Milliseconds is only the 0–999 part of the TimeSpan, in whole milliseconds.
-                    // A 16.7 ms frame counts as 0.016 s.
-                    float elapsedTime = (float)gameTime.ElapsedGameTime.Milliseconds;
+                    float elapsedTime = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
 
                     elapsedTime /= 1000;
                     AnimatedSpriteInfo animSpriteInfo = (AnimatedSpriteInfo)pair.Value;

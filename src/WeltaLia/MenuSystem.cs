@@ -169,9 +169,7 @@ namespace WeltaLia
         #region Mehtods
         public void HandleInput(object caller, HandleInputEventArgs e)
         {
-            // Milliseconds is only the milliseconds part of the elapsed time, so a frame taking a
-            // second or more adds less than a second here.
-            float elapsedTimeSeconds = (float)e.GameTime.ElapsedGameTime.Milliseconds;
+            float elapsedTimeSeconds = (float)e.GameTime.ElapsedGameTime.TotalMilliseconds;
             this._timeSinceLastScrollDown += elapsedTimeSeconds / 1000.0f;
             this._timeSinceLastScrollUp += elapsedTimeSeconds / 1000.0f;
             for (int i = 0; i < this._controllers.Count; i++)
@@ -211,8 +209,8 @@ namespace WeltaLia
                 }
             }
 
-            // The keyboard is read whatever controllers are assigned. Unlike the gamepad A button,
-            // the A key is read as held, not newly pressed, so holding it selects every frame.
+            // The keyboard is read whatever controllers are assigned. Like the gamepad A button,
+            // the A key selects only when newly pressed.
             KeyboardState tempKeyboardState = Keyboard.GetState();
             if (tempKeyboardState.IsKeyDown(Keys.Down))
             {
@@ -225,7 +223,8 @@ namespace WeltaLia
                 this._ScrollUp();
             }
 
-            if (Keyboard.GetState().IsKeyDown(Keys.A))
+            PlayerIndex keyboardIndex;
+            if (BeamMachine.BeamMachineGame.Instance.InputManager.IsNewKeyPress(Keys.A, null, out keyboardIndex))
             {
                 this._SelectEntry();
             }
@@ -241,7 +240,8 @@ namespace WeltaLia
             {
                 this.MenuEntries[i].Initialize();
                 // Keys follow list order, which CleanupMenu relies on to remove them.
-                this._owner.TextInfoDictionary.Add("menuEntry" + i, this.MenuEntries[i].TextInfo);
+                if (this.MenuEntries[i].TextInfo != null)
+                    this._owner.TextInfoDictionary.Add("menuEntry" + i, this.MenuEntries[i].TextInfo);
             }
 
             this._isMenuActive = allowControl;
@@ -279,7 +279,7 @@ namespace WeltaLia
         protected void _ScrollUp()
         {
             // Disallowed entries are skipped with wraparound; if no entry can be highlighted, the
-            // loop never ends.
+            // loop stops back at the old entry.
             if ((this._timeSinceLastScrollUp > MenuSystem.MIN_TIME_BEFORE_SCROLL) &&
                 this._owner.CurrentState == Screen.ScreenState.Active &&
                 this._isMenuActive &&
@@ -295,7 +295,7 @@ namespace WeltaLia
                         this._highlightedEntry = this._menuEntries.Count - 1;
                     }
                 }
-                while (!this.MenuEntries[this._highlightedEntry].CanHighlight);
+                while (!this.MenuEntries[this._highlightedEntry].CanHighlight && this._highlightedEntry != oldEntry);
 
                 this._ChangeHighlightedEntry(oldEntry);
 
@@ -319,7 +319,7 @@ namespace WeltaLia
                         this._highlightedEntry = 0;
                     }
                 }
-                while (!this.MenuEntries[this._highlightedEntry].CanHighlight);
+                while (!this.MenuEntries[this._highlightedEntry].CanHighlight && this._highlightedEntry != oldEntry);
 
                 this._ChangeHighlightedEntry(oldEntry);
 
@@ -362,10 +362,12 @@ namespace WeltaLia
                         {
                             MenuEntry tempEntry = this.MenuEntries[i];
                             Console.WriteLine(tempEntry.Text);
-                            tempEntry.TextInfo.Position = new Vector2(this._firstEntryPosition.X, currentYPosition);
+                            // An entry with empty text has no TextInfo; it only takes up spacing.
+                            if (tempEntry.TextInfo != null)
+                                tempEntry.TextInfo.Position = new Vector2(this._firstEntryPosition.X, currentYPosition);
                             // Each entry goes below the previous one by its measured text height
                             // plus the spacing; Radial sets no positions.
-                            currentYPosition += Fonts.MeasureString(tempEntry.TextInfo.FontType, tempEntry.Text).Y + this._spacing;
+                            currentYPosition += Fonts.MeasureString(tempEntry.FontType, tempEntry.Text).Y + this._spacing;
                         }
                     }
                     break;
@@ -374,10 +376,12 @@ namespace WeltaLia
                         float currentXPosition = this._firstEntryPosition.X;
                         for (int i = 0; i < this.MenuEntries.Count; i++)
                         {
-                            this.MenuEntries[i].TextInfo.Position = new Vector2(currentXPosition, this._firstEntryPosition.Y);
-                            // Horizontal uses the TextInfo width, not a measured string, so
-                            // entries need their size set before this runs.
-                            currentXPosition += this.MenuEntries[i].TextInfo.Size.X + this._spacing;
+                            MenuEntry tempEntry = this.MenuEntries[i];
+                            if (tempEntry.TextInfo != null)
+                                tempEntry.TextInfo.Position = new Vector2(currentXPosition, this._firstEntryPosition.Y);
+                            // Each entry goes right of the previous one by its text width at the
+                            // entry scale plus the spacing.
+                            currentXPosition += Fonts.MeasureString(tempEntry.FontType, tempEntry.Text, Vector2.One * this._scale).X + this._spacing;
                         }
                     }
                     break;

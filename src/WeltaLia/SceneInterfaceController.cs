@@ -107,7 +107,7 @@ namespace WeltaLia
             // torn down.
             if (_nextInterface != null && !_loadingNextInterface)
             {
-                if (_nextInterface.RequiresLoadingScreen || _currentInterface != null)
+                if (_currentInterface != null)
                 {
                     if (_currentInterface != null && !_currentInterface.MarkedForDeletion)
                     {
@@ -118,8 +118,8 @@ namespace WeltaLia
                 }
                 else
                 {
-                    // There is no current group and no loading screen is wanted, so the first
-                    // group is loaded right here on the update thread.
+                    // There is no current group, so the first group is loaded right here on the
+                    // update thread, behind a loading screen if it wants one.
                     AddNewScreenGroup();
                 }
             }
@@ -163,8 +163,8 @@ namespace WeltaLia
             {
                 // Update loading screen
                 _loadingScreen.Update(gametime);
-                // Adds this step's milliseconds; at 60 frames a second that is about 16 per frame.
-                _timeLoading += gametime.ElapsedGameTime.Milliseconds;
+                // Adds this step's milliseconds; at 60 frames a second that is about 16.7 per frame.
+                _timeLoading += (float)gametime.ElapsedGameTime.TotalMilliseconds;
                 // The loading screen closes only once its minimum time has run and the background
                 // load has finished. _waitingForInput stops DisplayPressStart from being called
                 // again on every later frame.
@@ -301,9 +301,8 @@ namespace WeltaLia
         /// <param name="gametime">Timestep for Update method.</param>
         private void _UpdateSavingPrompt(GameTime gametime)
         {
-            // Converts to seconds. A 16 ms step adds 0.016, so the notice goes after a little over
-            // 3 s, about 188 such frames.
-            float elapsedTime = ((float)gametime.ElapsedGameTime.Milliseconds / 1000.0f);
+            // Converts to seconds, so the notice goes after a little over 3 s.
+            float elapsedTime = ((float)gametime.ElapsedGameTime.TotalMilliseconds / 1000.0f);
             _timeShowingSavingPrompt += elapsedTime;
             // Delete Saving Prompt
             if (_timeShowingSavingPrompt > 3.0f)
@@ -312,7 +311,7 @@ namespace WeltaLia
 
         private void _UpdateLoadingPrompt(GameTime gametime)
         {
-            float elapsedTime = ((float)gametime.ElapsedGameTime.Milliseconds / 1000.0f);
+            float elapsedTime = ((float)gametime.ElapsedGameTime.TotalMilliseconds / 1000.0f);
             _timeShowingLoadingPrompt += elapsedTime;
 
             if (_timeShowingLoadingPrompt > 3.0f)
@@ -424,7 +423,7 @@ namespace WeltaLia
         public void AddNewScreenGroup()
         {
             // Usually runs on the background thread started from Update. The one synchronous call
-            // is for a first group that needs no loading screen. _nextInterface must be set.
+            // is for the first group, when there is no current group. _nextInterface must be set.
             _loadingNextInterface = true;
             // Create a loading screen if needed
             if (_nextInterface.RequiresLoadingScreen)

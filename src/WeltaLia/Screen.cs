@@ -205,9 +205,9 @@ namespace WeltaLia
                         {
                             BaseRenderableEffect effect = _owner.EffectDictionary[spriteInfo.SpriteName];
 
-                            // Only a non-zero UVPostion selects the overload with UV data. A
-                            // sprite at cell (0,0) uses the plain overload.
-                            if (spriteInfo.UVPostion != Vector2.Zero)
+                            // A non-zero UVSize selects the overload with UV data, as for texture
+                            // sprites below, so a sprite at cell (0,0) still draws only that cell.
+                            if (spriteInfo.UVSize != Vector2.Zero)
                             {
                                 // Material sprites get an extra half turn added to their rotation.
                                 // Texture sprites below use the rotation unchanged.
@@ -452,17 +452,19 @@ namespace WeltaLia
                 _InitScreenObjects();
             }
 
+            // The containers are submitted on every setup, because InitInactive removes them from
+            // the object manager but keeps them for a later showing.
             if (_dynamicSpriteContainer == null)
             {
                 _dynamicSpriteContainer = _owner.SpriteManager.CreateSpriteContainer();
-                _owner.ObjectManager.Submit(_dynamicSpriteContainer);
             }
+            _owner.ObjectManager.Submit(_dynamicSpriteContainer);
 
             if (_staticSpriteContainer == null)
             {
                 _staticSpriteContainer = _owner.SpriteManager.CreateSpriteContainer();
-                _owner.ObjectManager.Submit(_staticSpriteContainer);
             }
+            _owner.ObjectManager.Submit(_staticSpriteContainer);
 
             // The screen's own input handler is subscribed on every setup. It is removed in
             // InitBehindPopup, InitInactive and ClearInstance.

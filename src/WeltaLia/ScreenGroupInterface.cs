@@ -221,6 +221,7 @@ namespace WeltaLia
                 _sceneState = null;
                 _lightingManager = null;
 
+                _spriteBatch.Dispose();
                 _spriteBatch = null;
                 _preferences = null;
 

@@ -46,9 +46,7 @@ namespace WeltaLia
                 if (_pulsingObjects[i].SpriteInfo != null)
                 {
                     PulsingObject pulse = _pulsingObjects[i];
-                    // Milliseconds is only the millisecond part of the elapsed time, so a frame of
-                    // a second or longer adds less than its real length.
-                    float time = (float)gameTime.ElapsedGameTime.Milliseconds;
+                    float time = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
                     pulse.TimeSinceLastPulse += (time / 1000.0f);
 
                     // A step of zero means blink: visibility flips once every PulseTime seconds.

@@ -1,6 +1,9 @@
+using System.Collections;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using SynapseGaming.LightingSystem.Effects;
 using WeltaLia;
 
 namespace BeamMachine.Tests;
@@ -114,6 +117,105 @@ public class FrameworkRulesTests
     }
 
     [Fact]
+    public void MenusLayOutEntriesWithoutTextSelectOncePerPressAndStopWhenNothingCanBeHighlighted()
+    {
+        ScreenManager manager = Manager;
+        MainMenu main = _game.WaitFor<MainMenu>();
+        var screen = new Bare(true);
+        var menu = new ScrollMenu(screen);
+        screen.Menu = menu;
+        int selected = 0;
+        foreach (string text in new[] { "Yes", "", "No" })
+            menu.MenuEntries.Add(new MenuEntry(text) { MenuOwner = screen });
+        menu.MenuEntries[0].Selected += (s, e) => selected++;
+        _game.Do(() =>
+        {
+            // The entry without text has no TextInfo and only takes up its place.
+            menu.Initialize(true, 0);
+            TextInfo yes = menu.MenuEntries[0].TextInfo, no = menu.MenuEntries[2].TextInfo;
+            Vector2 past = Fonts.MeasureString(Fonts.FontTypes.MainMenu, "Yes") + Fonts.MeasureString(Fonts.FontTypes.MainMenu, "") + Vector2.One * 40;
+            Assert.Equal(yes.Position.Y + past.Y, no.Position.Y);
+            // Side by side, each entry starts past the text of the one before it.
+            menu.Layout = MenuSystem.MenuEntryLayout.Horizontal;
+            menu.SetEntryPositions();
+            Assert.Equal(yes.Position.X + past.X, no.Position.X);
+        });
+        _game.Do(() => manager.SetNextScreen(screen));
+        _game.WaitFor<Bare>();
+        try
+        {
+            // The A key held over two frames selects once.
+            _game.Press(Keys.A);
+            Assert.Equal(1, selected);
+            // With no entry left to highlight, scrolling either way stops where it began.
+            menu.MenuEntries[0].CanHighlight = false;
+            Assert.True(Task.Run(menu.ScrollBothWays).Wait(5000));
+            Assert.Equal(0, menu.HighlightedEntry);
+        }
+        finally
+        {
+            _game.Do(() => manager.SetNextScreen(main));
+            _game.WaitFor<MainMenu>();
+        }
+    }
+
+    [Fact]
+    public void AScreenShownAgainSubmitsItsSpritesAndAMaterialCellAtTheOriginKeepsItsCellSize()
+    {
+        ScreenManager manager = Manager;
+        _game.WaitFor<MainMenu>();
+        ScreenGroupInterface group = _game.Get(() => _game.Game.SceneInterfaceController.CurrentInterface);
+        var screen = new Bare(false);
+        screen.DynamicSpriteInfoDictionary.Add("cell", new SpriteInfo { SpriteName = "rulesCell", IsMaterial = true, UVSize = new Vector2(0.5f, 0.5f) });
+        _game.Do(() => group.EffectDictionary.Add("rulesCell", new BaseRenderableEffect(_game.Game.GraphicsDevice)));
+        try
+        {
+            _game.Do(() => manager.SetNextScreen(screen));
+            _game.WaitFor<Bare>();
+            _game.Step();
+            object sprite = _game.Get(() => ((IList)Field(Field(screen, "_dynamicSpriteContainer"), "_sprites"))[0]);
+            Assert.Equal(new Vector2(0.5f, 0.5f), sprite.GetType().GetProperty("UVSize").GetValue(sprite));
+
+            _game.Do(() => manager.SetNextScreen(new Bare(false)));
+            _game.StepUntil(() => screen.CurrentState == Screen.ScreenState.Inactive);
+            _game.Do(() => manager.SetNextScreen(screen));
+            _game.WaitFor<Bare>();
+            Assert.Contains(screen.StaticSpriteContainer, _game.Get(() => ((IList)Field(group.ObjectManager, "_objects")).Cast<object>().ToArray()));
+        }
+        finally
+        {
+            _game.Do(() => manager.SetNextScreen(new MainMenu(_game.Game.ActiveController)));
+            _game.WaitFor<MainMenu>();
+            _game.Do(() => group.EffectDictionary.Remove("rulesCell"));
+        }
+    }
+
+    [Fact]
+    public void AFirstScreenGroupThatWantsALoadingScreenIsLoadedBehindOne()
+    {
+        FieldInfo field = typeof(BeamMachineGame).GetField("_sceneInterfaceController", BindingFlags.NonPublic | BindingFlags.Instance);
+        _game.Do(() =>
+        {
+            object game = field.GetValue(_game.Game);
+            var controller = new SceneInterfaceController(_game.Game.GraphicsDevice);
+            field.SetValue(_game.Game, controller);
+            try
+            {
+                var group = new EmptyGroup();
+                controller.NextInterface = group;
+                controller.Update(new GameTime());
+                Assert.Same(group, controller.CurrentInterface);
+                Assert.NotNull(controller.LoadingScreen);
+                controller.CleanupLoadingScreen();
+            }
+            finally
+            {
+                field.SetValue(_game.Game, game);
+            }
+        });
+    }
+
+    [Fact]
     public void TextBreaksAtTheLastSpaceThatFitsAndNeverInsideAWord()
     {
         Assert.Equal("hello big\nworld", Fonts.BreakTextIntoLines("hello big world", 10, 5));
@@ -134,6 +236,34 @@ public class FrameworkRulesTests
             Assert.Equal(half.Count(c => c == '\n'), lines);
             Assert.InRange(lines, 1, rows.Count - 1);
         });
+    }
+
+    private static object Field(object owner, string name)
+    {
+        for (Type type = owner.GetType(); ; type = type.BaseType)
+            if (type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance) is FieldInfo field)
+                return field.GetValue(owner);
+    }
+
+    /// <summary>A menu whose scrolling can be called without waiting out the scroll delay.</summary>
+    private sealed class ScrollMenu : MenuSystem
+    {
+        public ScrollMenu(Screen screen) : base(screen, new List<int>()) { }
+
+        public void ScrollBothWays()
+        {
+            _timeSinceLastScrollUp = _timeSinceLastScrollDown = 1;
+            _ScrollUp();
+            _ScrollDown();
+        }
+    }
+
+    /// <summary>A screen group with nothing to load.</summary>
+    private sealed class EmptyGroup : ScreenGroupInterface
+    {
+        public EmptyGroup() : base(true, BeamMachineGame.Instance.GraphicsDeviceManager) { }
+
+        public override void Load() { }
     }
 
     private int Highlighted() => _game.Get(() => _game.Screen.Menu.HighlightedEntry);
