@@ -160,6 +160,10 @@ namespace BeamMachine
                 else
                 {
                     _activeController = value;
+                    // The handlers of the last controller go first, so one of the two is attached
+                    // at a time and only once.
+                    SignedInGamer.SignedOut -= _ActiveControllerSignOut;
+                    SignedInGamer.SignedIn -= _ActiveControllerSignIn;
                     SignedInGamerCollection sic = Gamer.SignedInGamers;
 
                     bool signedIn = false;
@@ -175,8 +179,7 @@ namespace BeamMachine
                     {
                         _activeControllerSignedIn = true;
                         // A signed-in controller watches for sign-out, and a signed-out one waits
-                        // for sign-in. Setting this property again adds the handler again, and
-                        // each extra copy raises one more prompt per event.
+                        // for sign-in.
                         SignedInGamer.SignedOut += _ActiveControllerSignOut;
                     }
                     else
@@ -451,7 +454,10 @@ namespace BeamMachine
             if( _multiplayerControllerOneSignedIn || _multiplayerControllerTwoSignedIn )
             {
                 if( !_activeControllerSignedIn )
+                {
+                    SignedInGamer.SignedOut -= _ActiveControllerSignOut;
                     SignedInGamer.SignedOut += _ActiveControllerSignOut;
+                }
             }
         }
 
@@ -483,12 +489,13 @@ namespace BeamMachine
         }
 
         /// <summary>
-        /// Setting -1 directly bypasses the ActiveController setter, so only the sign-out handler
-        /// is removed here.
+        /// Setting -1 directly bypasses the ActiveController setter, so the sign-out handler is
+        /// removed and the signed-in flag cleared here.
         /// </summary>
         public void SignInChangeOKSelected( object caller, EventArgs e )
         {
             _activeController = -1;
+            _activeControllerSignedIn = false;
             SignedInGamer.SignedOut -= _ActiveControllerSignOut;
             DestroyPrompt( null, null );
         }

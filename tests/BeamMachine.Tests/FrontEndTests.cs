@@ -224,6 +224,35 @@ public class FrontEndTests : IDisposable
     }
 
     [Fact]
+    public void ActivePadMovedFromASignedOutToASignedInGamerIgnoresOtherPadsSigningIn()
+    {
+        BeamMachineGame g = _game.Game;
+        _game.Do(() =>
+        {
+            SignedInGamer.SignIn(PlayerIndex.Two, "Kim");
+            g.ActiveController = 1;
+            SignedInGamer.SignIn(PlayerIndex.Three, "Lou");
+        });
+        _game.Step();
+        try
+        {
+            Assert.Null(_game.Get(() => g.SceneInterfaceController.Prompt));
+        }
+        finally
+        {
+            // Pad 0, signed out, is the active pad again before Kim and Lou leave.
+            _game.Do(() =>
+            {
+                g.ActiveController = 0;
+                SignedInGamer.SignOut(PlayerIndex.Two);
+                SignedInGamer.SignOut(PlayerIndex.Three);
+            });
+        }
+        _game.Step(5);
+        Assert.IsType<MainMenu>(_game.Screen);
+    }
+
+    [Fact]
     public void HowToPlayAndCreditsOpenAndBGoesBack()
     {
         Open<HowToPlayScreen>(4);
