@@ -87,6 +87,9 @@ namespace BeamMachine
         public override void ClearInstance()
         {
             _instance = null;
+            // The sign-in watch from SetupScreen ends with the screen.
+            SignedInGamer.SignedIn -= _UpdatePlayerInfo;
+            SignedInGamer.SignedOut -= _UpdatePlayerInfo;
             // This assumes SetupScreen has run, because the info tabs are only created there.
             _leftPlayerInfoTab.Cleanup();
             _rightPlayerInfoTab.Cleanup();
@@ -450,20 +453,23 @@ namespace BeamMachine
                         SpriteInfo info = _dynamicSpriteInfo["controller" + i];
                         info.SpriteName = "grayController";
                         // A disconnected pad is snapped back to the middle column and freed from
-                        // its board, which also clears that board's ready flag.
+                        // its board, which also clears that board's tab, READY label and ready
+                        // flag and hides the rivalry banner.
                         info.Position = new Vector2(640, info.Position.Y);
                         _isControllerOn[i] = false;
 
                         if (_leftBoardControllerIdx == i)
                         {
-                            _leftBoardControllerIdx = -1;
+                            _ClearPlayerInfo(Direction.Left);
+                            _readyTextLeft.Text = "";
                             if (_isLeftBoardReady)
                                 _isLeftBoardReady = false;
                         }
 
                         if (_rightBoardControllerIdx == i)
                         {
-                            _rightBoardControllerIdx = -1;
+                            _ClearPlayerInfo(Direction.Right);
+                            _readyTextRight.Text = "";
                             if (_isRightBoardReady)
                                 _isRightBoardReady = false;
                         }

@@ -168,8 +168,11 @@ public class MultiplayerTests : IDisposable
         Stick(2, 32767);
         Assert.True(NemesisBannerShown(screen));
 
-        // B on the active controller's pad (0, on no side) goes back to the main menu.
+        // B on the active controller's pad (0, on no side) goes back to the main menu. The screen
+        // left behind follows sign-ins no more: a new gamer on Ann's pad gets no stat record.
         Button(0, B);
         _game.WaitFor<MainMenu>();
+        _game.Do(() => { SignedInGamer.SignOut(PlayerIndex.Two); SignedInGamer.SignIn(PlayerIndex.Two, "Zed"); });
+        Assert.DoesNotContain("Zed", _game.Get(() => _game.Game.StatManagerComponent.StatData.Select(p => p.ProfileName).ToList()));
     }
 }
