@@ -118,8 +118,7 @@ namespace BeamMachine
 		    {
                 _GetGamerTag();
 
-                // If the save device is not ready, nothing is loaded and no defaults are applied
-                // on this path.
+                // If the save device is not ready, nothing is loaded and the defaults apply.
                 if ( StorageManager.Instance.SharedSaveDevice.IsReady )
                 {                    
                     // Start loading the settings file...
@@ -142,6 +141,10 @@ namespace BeamMachine
                             stream.Close();
                         }
                     );
+                }
+                else
+                {
+                    _InitDefaultSettings();
                 }
 		    }
 		    else

@@ -15,14 +15,34 @@ public class ProfileRulesTests
     }
 
     [Fact]
-    public void WithoutASignedInSaveSettingsFallBackToDefaultsAndStatsKeepOneRecordPerGamertag()
+    public void WithoutASignedInSaveOrAReadyDeviceSettingsFallBackToDefaultsAndStatsKeepOneRecordPerGamertag()
     {
         var settings = new Settings { Difficulty = Settings.DifficultyEnum.Expert, MusicVolume = 10, EffectsVolume = 20, DrLisVolume = 30 };
+        var waiting = new Settings { Difficulty = Settings.DifficultyEnum.Expert, MusicVolume = 10, EffectsVolume = 20, DrLisVolume = 30 };
         var stats = new StatManagerComponent();
         List<int> indexes = _game.Get(() => GameManager.Instance.ControllerIndexes);
+        BeamMachineGame g = _game.Game;
         _game.Do(() =>
         {
             settings.InitializeSettings();
+            // Signed in on the active pad and saving, while the device is still being selected.
+            g.ClearSignOutHandlers();
+            SignedInGamer.SignIn(PlayerIndex.One, "RulesOne");
+            g.ActiveController = 0;
+            g.DoSaveGame = true;
+            g.InitializeSharedStorage();
+            try
+            {
+                waiting.InitializeSettings();
+            }
+            finally
+            {
+                StorageManager.Instance.InvalidateSharedSaveDevice();
+                g.DoSaveGame = false;
+                g.ClearSignOutHandlers();
+                SignedInGamer.SignOut(PlayerIndex.One);
+                g.ActiveController = 0;
+            }
             _game.Game.Settings.ApplySettings();
             SignedInGamer.SignIn(PlayerIndex.Three, "RulesThree");
             try
@@ -47,7 +67,8 @@ public class ProfileRulesTests
                 GameManager.Instance.ControllerIndexes = indexes;
             }
         });
-        Assert.Equal((Settings.DifficultyEnum.Medium, 100, 100, 100), (settings.Difficulty, settings.MusicVolume, settings.EffectsVolume, settings.DrLisVolume));
+        foreach (Settings s in new[] { settings, waiting })
+            Assert.Equal((Settings.DifficultyEnum.Medium, 100, 100, 100), (s.Difficulty, s.MusicVolume, s.EffectsVolume, s.DrLisVolume));
     }
 
     [Fact]
