@@ -77,16 +77,17 @@ namespace BeamMachine
             _transitionOff += TransitionOff;
             base.InitTransitionOn();
 
-            // A device left over from an earlier visit blocks start input until Update sees it
-            // ready and drops it, so no selector prompt lingers here.
-            if (StorageManager.Instance.SharedSaveDevice != null)
+            // Must come before the check below: _ResetTitleScreen itself clears
+            // _waitingForStorageDevice.
+            _ResetTitleScreen();
+
+            // A ready device left over from an earlier visit blocks start input until Update sees
+            // it idle and drops it, so no selector prompt lingers here. A lost device never gets
+            // ready again, so it is left for the next storage selection to replace.
+            if (StorageManager.Instance.SharedSaveDevice != null && StorageManager.Instance.SharedSaveDevice.IsReady)
             {
                 _waitingForStorageDevice = true;
             }
-
-            // Must follow the check above: _ResetTitleScreen itself clears
-            // _waitingForStorageDevice, so the flag set here ends up false again.
-            _ResetTitleScreen();
             SoundManager.Instance.StopAllCues();
         }
 
@@ -366,6 +367,8 @@ namespace BeamMachine
             {
                 _titleScreenAnimator.SkipTitleAnimation();
                 _titleScreenAnimator.AnimState = TitleScreenAnimator.TitleScreenAnimState.Done;
+                // The intro's step handler is done with, as when the animation ends on its own.
+                _transitionOn -= TransitionOn;
                 InitActive();
             }
             else if(!_autosavePromptShown&&!Guide.IsTrialMode)
@@ -615,6 +618,7 @@ namespace BeamMachine
         {
             _bounces = 0;
             _moveSpeed = -5.0f;
+            _accumulatedShrinkPct = 1.0f;
             _animState = TitleScreenAnimState.ExtremeBeam;
             _InitLogo();
         }

@@ -135,10 +135,12 @@ public class StorageTests : IDisposable
         ProfileStatData saved = ReadStats(_statsFile).Single(p => p.ProfileName == "Tester");
         Assert.Equal((9500, 1, 12), (saved.ArcadeHighScore, saved.ArcadeNumRetries, saved.ArcadeLevelReached));
 
-        // Start again: back to the title (B), whose reset clears settings and stats, then load.
+        // Start again: back to the title (B), whose reset clears settings and stats and which
+        // drops the last start's device once it is idle, then load.
         Pad(B);
         _game.StepUntil(() => _game.Screen is TitleScreen, 30);
         _game.Do(() => Assert.Equal(Settings.DifficultyEnum.Medium, BeamMachineGame.Instance.Settings.Difficulty));
+        _game.StepUntil(() => StorageManager.Instance.SharedSaveDevice == null, 300);
         TitleToMainMenu();
         _game.Do(() =>
         {
