@@ -175,12 +175,12 @@ namespace BeamMachine
                 BeamMachineGame.Instance.SceneInterfaceController.DestroyPrompt();
             else
             {
-                // With no caller and no system prompt, it goes back to the stack entry four from
+                // With no caller and no system prompt, it goes back to the stack entry three from
                 // the top. The stack needs more than two entries; otherwise it throws.
                 int baseInterfaceScreenStackOffset = _owner.ScreenManager.ScreenStack.Count - 2;
 
                 if( baseInterfaceScreenStackOffset > 0 )
-                    _owner.ScreenManager.SetNextScreen( _owner.ScreenManager.ScreenStack[ baseInterfaceScreenStackOffset - 2 ] );
+                    _owner.ScreenManager.SetNextScreen( _owner.ScreenManager.ScreenStack[ baseInterfaceScreenStackOffset - 1 ] );
                 else
                     throw new ArgumentException();
             }
@@ -212,9 +212,8 @@ namespace BeamMachine
             info.FontType    = Fonts.FontTypes.PromptBodyFont;
             info.Size        = Vector2.One * 0.7f;
             int linesOfText  = 0;
-            // Lines are wrapped at 530 pixels, measured with the MainMenu font at the drawing
-            // scale.
-            info.Text        = Fonts.BreakTextIntoLines( _bodyText, Fonts.GetFontType( Fonts.FontTypes.MainMenu ), info.Size,
+            // Lines are wrapped at 530 pixels, measured with the body font at the drawing scale.
+            info.Text        = Fonts.BreakTextIntoLines( _bodyText, Fonts.GetFontType( info.FontType ), info.Size,
                                                          530, out linesOfText );
             info.Depth = 0;
 

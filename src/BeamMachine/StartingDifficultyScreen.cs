@@ -109,7 +109,7 @@ namespace BeamMachine
             bodyTextInfo.Size = Vector2.One * .7f;
             int numLines;
             // Wraps the body to a width of 530 at 0.7 scale. numLines is not used.
-            bodyTextInfo.Text = Fonts.BreakTextIntoLines(textBody, Fonts.GetFontType(Fonts.FontTypes.MainMenu), bodyTextInfo.Size, 530, out numLines);
+            bodyTextInfo.Text = Fonts.BreakTextIntoLines(textBody, Fonts.GetFontType(bodyTextInfo.FontType), bodyTextInfo.Size, 530, out numLines);
             bodyTextInfo.Depth = 0f;
 
             // Half the scaled height of the wrapped block. For example, 100 px measured × 0.7 =
@@ -163,19 +163,19 @@ namespace BeamMachine
             }
 
             PlayerIndex playerIndex;
-            // A and Start both start arcade mode. Both can fire on the same call.
+            // A and Start both start arcade mode. Only the first of A, B and Start pressed on a
+            // call acts, so arcade mode starts once.
             if (BeamMachineGame.Instance.InputManager.IsNewButtonDown(Buttons.A, (PlayerIndex)BeamMachineGame.Instance.ActiveController,
                 out playerIndex))
             {
                 _StartArcadeMode();
             }
-
-            if (BeamMachineGame.Instance.InputManager.IsNewButtonDown(Buttons.B,
+            else if (BeamMachineGame.Instance.InputManager.IsNewButtonDown(Buttons.B,
                 (PlayerIndex)BeamMachineGame.Instance.ActiveController, out playerIndex))
             {
                 _BackOut();
             }
-            if (BeamMachineGame.Instance.InputManager.IsNewButtonDown(Buttons.Start, 
+            else if (BeamMachineGame.Instance.InputManager.IsNewButtonDown(Buttons.Start, 
                 (PlayerIndex)BeamMachineGame.Instance.ActiveController, out playerIndex))
             {
                 _StartArcadeMode();
