@@ -43,6 +43,8 @@ namespace BeamMachine
         {
             // Flags that this reused instance was reset instead of built anew.
             WasReset = true;
+            // The press-start controllers of the last load no longer end this one.
+            _controllers = null;
 
             //Reset the name of the loading screen and setup new tips.
             if (_textInfo.ContainsKey("screenName"))
@@ -137,8 +139,8 @@ namespace BeamMachine
             tipBody.Color = Color.Black;
             tipBody.FontType = Fonts.FontTypes.PromptBodyFont;
             Random tipSelect = new Random();
-            // Next(0, 6) returns 0 to 5, so the default tip below can never be picked.
-            int tipNum = tipSelect.Next(0, 6);
+            // Next(0, 7) returns 0 to 6; 6 picks the default tip below.
+            int tipNum = tipSelect.Next(0, 7);
             switch (tipNum)
             {
                 case 0:

@@ -85,7 +85,9 @@ namespace BeamMachine
             this._CreateMenu();
             this._menu.IsMenuActive = true;
 
-            // Clearing first keeps old rows out of the table when it is filled again.
+            // The rebuilt menu highlights quick play, so the table follows it; clearing first
+            // keeps old rows out of the table when it is filled again.
+            this._leaderboard.Filter = Leaderboard.LeaderboardFilterEnum.QuickPlayScore;
             this._leaderboard.ClearLeaderboard();
             this._leaderboard.FillLeaderboard();
         }

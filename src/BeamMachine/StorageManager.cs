@@ -131,10 +131,8 @@ namespace BeamMachine
 			_sharedSaveDevice = new SharedSaveDevice();
 
 			// Set the default cases to prompt the user for what to do.
-			_sharedSaveDevice.DeviceSelectorCanceled += delegate(object s, SaveDeviceEventArgs e)
-			{ e.Response = SaveDeviceEventResponse.Prompt; };
-			_sharedSaveDevice.DeviceDisconnected += delegate(object s, SaveDeviceEventArgs e)
-			{ e.Response = SaveDeviceEventResponse.Prompt; };
+			_sharedSaveDevice.DeviceSelectorCanceled += _PromptForDevice;
+			_sharedSaveDevice.DeviceDisconnected += _PromptForDevice;
 
 			_sharedSaveDevice.DeviceSelected += BeamMachineGame.Instance.StorageSelected;
 			_sharedSaveDevice.DeviceReselectPromptClosed += BeamMachineGame.Instance.StorageNotSelected;
@@ -146,6 +144,13 @@ namespace BeamMachine
 			// Must come after the handlers are attached, or a quick selection would be missed.
 			_sharedSaveDevice.PromptForDevice();
 		}
+
+		/// <summary>
+		/// The shared device's default case: a canceled selector or a lost device prompts the user.
+		/// One named handler, so InvalidateSharedSaveDevice can release it.
+		/// </summary>
+		private static void _PromptForDevice(object s, SaveDeviceEventArgs e)
+		{ e.Response = SaveDeviceEventResponse.Prompt; }
 
 		public void ChangeSharedSaveDevice()
 		{
@@ -283,10 +288,8 @@ namespace BeamMachine
 			if (_sharedSaveDevice != null)
 			{
 				// Set the default cases
-				_sharedSaveDevice.DeviceSelectorCanceled -= delegate(object s, SaveDeviceEventArgs e)
-				{ e.Response = SaveDeviceEventResponse.Prompt; };
-				_sharedSaveDevice.DeviceDisconnected -= delegate(object s, SaveDeviceEventArgs e)
-				{ e.Response = SaveDeviceEventResponse.Prompt; };
+				_sharedSaveDevice.DeviceSelectorCanceled -= _PromptForDevice;
+				_sharedSaveDevice.DeviceDisconnected -= _PromptForDevice;
 
 				_sharedSaveDevice.DeviceSelected -= BeamMachineGame.Instance.StorageSelected;
 				_sharedSaveDevice.DeviceReselectPromptClosed -= BeamMachineGame.Instance.StorageNotSelected;
