@@ -99,14 +99,15 @@ namespace BeamMachine
         /// <summary>
         /// Final score = score + best match score + best turn score + LEVEL_BEFORE_RETRY_BONUS *
         /// levels before retry + LEVELS_COMPLETED_BONUS * current level + (ARCADE_COMPLETION_BONUS
-        /// at level 20) - RETRY_SUBTRACTION * retries. For example, 5000 + 3000 + 800 + 10000*4 +
-        /// 10000*6 + 0 - 30000*2 = 48800.
+        /// when level 20 is won) - RETRY_SUBTRACTION * retries. For example, 5000 + 3000 + 800 +
+        /// 10000*4 + 10000*6 + 0 - 30000*2 = 48800.
         /// </summary>
         public const int LEVEL_BEFORE_RETRY_BONUS = 10000;
         public const int LEVELS_COMPLETED_BONUS   = 10000;
         /// <summary>
         /// The penalty is never clamped, so enough retries make _finalScore negative. In that case
-        /// _HandleFinalScoreCountUp skips the count-up and goes straight to the rank state.
+        /// _CreateFinalScore shows the total at once and _HandleFinalScoreCountUp skips the
+        /// count-up.
         /// </summary>
         public const int RETRY_SUBTRACTION        = 30000;
         public const int ARCADE_COMPLETION_BONUS  = 100000;
@@ -989,9 +990,8 @@ namespace BeamMachine
             retriesDisp.FontType = FontTypes.PromptBodyFont;
             retriesDisp.Size = Vector2.One * 0.9f;
             retriesDisp.Alignment = TextAlignment.Right;
-            // The bonus only applies when the current level is the last one. Losses on earlier
-            // levels show 0 here.
-            if (GameManager.Instance.CurrentArcadeLevel == MatchResultsScreen.MAX_ARCADE_LEVEL)
+            // The bonus only applies when the last level was won. Every loss shows 0 here.
+            if (GameManager.Instance.CurrentArcadeLevel == MatchResultsScreen.MAX_ARCADE_LEVEL && _loser == 2)
                 retriesDisp.Text = MatchResultsScreen.ARCADE_COMPLETION_BONUS.ToString();
             else
                 retriesDisp.Text = "0";
@@ -1002,7 +1002,7 @@ namespace BeamMachine
             _timer = 1.0f;
 
             //update the score
-            if (GameManager.Instance.CurrentArcadeLevel == MatchResultsScreen.MAX_ARCADE_LEVEL)
+            if (GameManager.Instance.CurrentArcadeLevel == MatchResultsScreen.MAX_ARCADE_LEVEL && _loser == 2)
                 _finalScore += MatchResultsScreen.ARCADE_COMPLETION_BONUS;
         }
         
@@ -1090,7 +1090,7 @@ namespace BeamMachine
             _finalScoreInfo.FontType = FontTypes.PromptBodyFont;
             _finalScoreInfo.Size = Vector2.One * 0.9f;
             _finalScoreInfo.Alignment = TextAlignment.Right;
-            if (_createScoresInstantly)
+            if (_createScoresInstantly || _finalScore < 0)
                 _finalScoreInfo.Text = _finalScore.ToString();
             else
                 _finalScoreInfo.Text = "0";
@@ -1373,6 +1373,8 @@ namespace BeamMachine
                 // call _CreateRank again. On a signed-in high score that would save stats twice.
                 if(_completionState != ArcadeCompletionState.Rank)
                 _CreateAllStatsInstantly();
+                // A skip during the stats fade-in ends the fade, so the background shows in full.
+                _statsBG.VisibilityLevel = 1;
 
                 // Jumping to Done means the next A or B quits.
                 _completionState = ArcadeCompletionState.Done;
