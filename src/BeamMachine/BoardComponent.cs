@@ -423,7 +423,9 @@ namespace BeamMachine
             }
 
             // After this, neither Update nor ResetBoard can run, because both call into
-            // _controller.
+            // _controller, and a player's controller takes no more input.
+            if ( _controller is PlayerController )
+                BeamMachineGame.Instance.InputManager.HandleInput -= ( _controller as PlayerController ).HandleInput;
             _controller = null;
         }
 

@@ -24,8 +24,8 @@ namespace BeamMachine
         {
             this._playerIndex = playerIndex;
 
-            // Subscribing here means every instance keeps receiving input for as long as the input
-            // manager holds the handler.
+            // Subscribing here means every instance keeps receiving input until the board's
+            // CleanupBoard removes the handler when the game is torn down.
             BeamMachineGame.Instance.InputManager.HandleInput += HandleInput;
             
         }
