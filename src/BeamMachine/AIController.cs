@@ -250,6 +250,9 @@ namespace BeamMachine
                     }
                 }
 
+                // each column is counted on its own
+                consecutiveCount = 0;
+
                 // Row 0 is the top, so the index of the first occupied row equals the number of
                 // empty tiles above it.
                 for (int row = 0; row < 12; row++)
@@ -266,7 +269,7 @@ namespace BeamMachine
                             // pick a column that has
                             // 1) Most amount of consecutive empty
                             // 2) Non-claw Column
-                            if (col == 6 && consecutiveCount > mostConsecutiveEmptySpace && consecutiveCount > 1)
+                            if (consecutiveCount > mostConsecutiveEmptySpace && consecutiveCount > 1)
                             {
                                 mostConsecutiveEmptySpace = consecutiveCount;
                                 colWithMostConsecutiveEmptySpace = col;
@@ -329,6 +332,10 @@ namespace BeamMachine
                     }
                 }
 
+                // each column is counted on its own
+                consecutiveCount = 0;
+                foundBallInCol = false;
+
                 for (int row = 0; row < 12; row++)
                 {
                     if (_owner.Grid.GetTileByGridCoords(col - 1, row).Object != null)
@@ -354,7 +361,7 @@ namespace BeamMachine
                             // 1) Most amount of consecutive empty
                             // 2) contains the same color ball that is matching the same color ball in the claw.
                             // 3) Non-claw column
-                            if (col == 6 && consecutiveCount > mostConsecutiveEmptySpace && foundBallInCol && consecutiveCount > 1)
+                            if (consecutiveCount > mostConsecutiveEmptySpace && foundBallInCol && consecutiveCount > 1)
                             {
                                 mostConsecutiveEmptySpace = consecutiveCount;
                                 colWithMostConsecutiveEmptySpace = col;
@@ -699,7 +706,7 @@ namespace BeamMachine
 
             if (chance < randPercent)
             {
-                chance = rand.Next(0, _targetTiles.Count - 1);
+                chance = rand.Next(0, _targetTiles.Count);
                 // The randomly chosen tile becomes the steering target at index 0.
                 _targetTiles[0] = _targetTiles[chance];
 
@@ -781,9 +788,9 @@ namespace BeamMachine
 
         /// <summary>
         /// Adds a neighbouring ball to the tile's data, merged by colour, and the count uses the
-        /// size of the ball's whole connection group. It returns false when the position is off the
-        /// board or empty. Example: a red group of 3 and a lone red ball next to the same tile give
-        /// red a count of 4.
+        /// size of the ball's whole connection group, once per group. It returns false when the
+        /// position is off the board or empty. Example: a red group of 3 and a lone red ball next
+        /// to the same tile give red a count of 4.
         /// </summary>
         private bool _CheckGridTileForBall(TargetTile targetTile, int col, int row)
         {
@@ -834,7 +841,9 @@ namespace BeamMachine
             {
                 if (_owner.ConnectionGroups[i].Contains(gridTile))
                 {
-                    addedBalls = _owner.ConnectionGroups[i].NumBalls;
+                    // a group that touches the tile from two sides is counted once
+                    addedBalls = targetTile.CountedGroups.Contains(_owner.ConnectionGroups[i]) ? 0 : _owner.ConnectionGroups[i].NumBalls;
+                    targetTile.CountedGroups.Add(_owner.ConnectionGroups[i]);
                     break;
                 }
             }

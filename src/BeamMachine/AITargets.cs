@@ -110,6 +110,9 @@ namespace BeamMachine
 
         public bool IsSecondaryTarget;
 
+        // connection groups already counted in the adjacent data
+        public List<ConnectionGroup> CountedGroups = new List<ConnectionGroup>();
+
         public TargetTile()
         {
             _adjacentData = new List<BallTargetData>();
