@@ -366,17 +366,21 @@ namespace BeamMachine
                     // Fetches the profile synchronously, which blocks until Gamer Services returns
                     // it.
                     GamerProfile profile = Gamer.SignedInGamers[gamerIndex].GetProfile();
-                    Stream stream = profile.GetGamerPicture();
+                    using Stream stream = profile.GetGamerPicture();
 
                     if (dir == Direction.Left)
                     {
-                        // Replaces the texture stored under this side's key. The texture that was
-                        // there before is not disposed here.
+                        // Replaces the texture stored under this side's key, and disposes the
+                        // texture that was there before.
+                        if (_leftGamerpicTex != null)
+                            _leftGamerpicTex.Dispose();
                         _leftGamerpicTex = Texture2D.FromStream(BeamMachineGame.Instance.GraphicsDevice, stream);
                         BeamMachineGame.Instance.SceneInterfaceController.CurrentInterface.TextureDictionary[dir.ToString() + "Gamerpic"] = _leftGamerpicTex;
                     }
                     else
                     {
+                        if (_rightGamerpicTex != null)
+                            _rightGamerpicTex.Dispose();
                         _rightGamerpicTex = Texture2D.FromStream(BeamMachineGame.Instance.GraphicsDevice, stream);
                         BeamMachineGame.Instance.SceneInterfaceController.CurrentInterface.TextureDictionary[dir.ToString() + "Gamerpic"] = _rightGamerpicTex;
                     }
