@@ -137,8 +137,9 @@ namespace BeamMachine
                 playerNum = 1;
             }
 
-            // Gray balls go to the other board: board 1 sends to board 0, and every other board
-            // sends to board 1. The raw turn score is used, before the score modifier is applied.
+            // Gray balls go to the other board. GetBoard takes a list index, so board 1 sends to
+            // index 1 (board 2) and board 2 to index 0 (board 1). The raw turn score is used,
+            // before the score modifier is applied.
             GameManager.Instance.GetBoard(playerNum).BallSpawnController.SpawnGrayBalls(_turnScore);
             // The modifier is applied afterward, so it affects only this player's own score and
             // best turn, and never the gray balls sent.
