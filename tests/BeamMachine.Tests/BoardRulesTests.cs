@@ -141,8 +141,8 @@ public class BoardRulesTests
             Lay(board, 11, "BBR.R.");
             Run(board, CheckConnections, UpdateScore);
 
-            // (1,10) touches six blue, but the pair is red and gold: (3,11) touches the red group
-            // of three and the lone red, four in all.
+            // (1,10) touches the blue group of three from two sides, but the pair is red and gold:
+            // (3,11) touches the red group of three and the lone red, four in all.
             Aim(board, ai, BallType.Red, BallType.Gold);
             TargetTile target = ai.TargetTiles[0];
             Assert.Equal(new Vector2(3, 11), target.GridPosition);
@@ -152,6 +152,31 @@ public class BoardRulesTests
             Aim(board, ai, BallType.Gold, BallType.Gold);
             Assert.Equal(11, Assert.Single(ai.TargetTiles).GridPosition.Y);
             Assert.NotEmpty(ai.RemovedTargetTiles);
+        });
+    }
+
+    [Fact]
+    public void OnHardTheComputerMovesABlockedClawToTheColumnWithMostRoomPreferringItsPairsColour()
+    {
+        InMatch(Settings.DifficultyEnum.Hard, b =>
+        {
+            // Column 3, the claw's, is full; the others have 2, 4, -, 10, 6 and 8 empty rows, and
+            // the ball on top of column 5 is red.
+            BoardComponent board = b[1];
+            var ai = (AIController)board.Controller;
+            int[] top = { 2, 4, 0, 10, 6, 8 };
+            for (int y = 0; y < 12; y++)
+                Lay(board, y, new string(top.Select((t, x) => y < t ? '.' : x == 4 && y == t ? 'R' : 'X').ToArray()));
+            int Claw(BallType main)
+            {
+                board.BallSpawnController.ActiveClaw.MainBall.Type = main;
+                board.BallSpawnController.ActiveClaw.SecondaryBall.Type = BallType.Gold;
+                ai.ResetController();
+                ai.Update(0);
+                return (int)typeof(AIController).GetField("_clawColumn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ai);
+            }
+            Assert.Equal(4, Claw(BallType.Blue));
+            Assert.Equal(5, Claw(BallType.Red));
         });
     }
 

@@ -266,6 +266,9 @@ public class MatchTests : IDisposable
 
         _game.Do(() => _game.Game.TrialGamesPlayed = 0);
         QuitToMainMenu();
+        // The quit match's pad controller takes no more input.
+        Delegate input = _game.Get(() => Field<Delegate>(_game.Game.InputManager, "HandleInputEvent"));
+        Assert.DoesNotContain(input.GetInvocationList(), h => h.Target is PlayerController);
     }
 
     [Fact]
@@ -318,21 +321,29 @@ public class MatchTests : IDisposable
         _game.WaitFor<MainMenu>();
 
         // Single Player, Arcade Mode: the stick sets the starting level, from 1 up to 20 at most.
-        _game.Press(Keys.A);
-        _game.WaitFor<SinglePlayerMenu>();
-        _game.PressUntil(Keys.Down, () => _game.Screen.Menu.HighlightedEntry == 1);
-        _game.Press(Keys.A);
-        StartingDifficultyScreen levels = _game.WaitFor<StartingDifficultyScreen>(120);
+        StartingDifficultyScreen Levels()
+        {
+            _game.Press(Keys.A);
+            _game.WaitFor<SinglePlayerMenu>();
+            _game.PressUntil(Keys.Down, () => _game.Screen.Menu.HighlightedEntry == 1);
+            _game.Press(Keys.A);
+            return _game.WaitFor<StartingDifficultyScreen>(120);
+        }
+        TwoBoardPlayScreen Play()
+        {
+            Button(A);
+            _game.StepUntil(() => Loading?.TextInfoDictionary["screenName"].Text == "Press Start To Play", 600);
+            Button(Start);
+            return _game.WaitFor<TwoBoardPlayScreen>(300);
+        }
+        StartingDifficultyScreen levels = Levels();
         string Level() => _game.Get(() => levels.TextInfoDictionary["startingLevel"].Text);
         Assert.Equal("1", Level());
         Axis(LeftX, 32767, 180);
         Assert.Equal("20", Level());
         Axis(LeftX, -32767, 3);
         Assert.Equal("19", Level());
-        Button(A);
-        _game.StepUntil(() => Loading?.TextInfoDictionary["screenName"].Text == "Press Start To Play", 600);
-        Button(Start);
-        TwoBoardPlayScreen play = _game.WaitFor<TwoBoardPlayScreen>(300);
+        TwoBoardPlayScreen play = Play();
         string Com() => _game.Get(() => play.TextInfoDictionary["rightBoardGamertag"].Text);
         GameManager game = _game.Get(() => GameManager.Instance);
         Assert.Equal((GameManager.GameTypeEnum.Arcade, 1, 19, "LEVEL 1"), _game.Get(() => (game.GameType, game.CurrentArcadeLevel, game.CurrentArcadeDifficultyLevel, Com())));
@@ -361,6 +372,20 @@ public class MatchTests : IDisposable
         StatManagerComponent stats = _game.Game.StatManagerComponent;
         Assert.Equal(_game.Get(() => Field<int>(results, "_finalScore")), _game.Get(() => stats.GetArcadeHighScore(0)));
         Assert.Equal(_game.Get(() => stats.GetArcadeRank().ToString()), _game.Get(() => results.TextInfoDictionary["rankNumber"].Text));
+        _pad.PressUntil(B, () => Loading != null);
+        _pad.SkipTips();
+        _game.WaitFor<MainMenu>();
+
+        // Losing the last level, from a new game at level 1: B gives up the continue for the
+        // stats, A skips to their end. 20 levels reached before a retry and 20 reached make
+        // 400000, with no completion bonus.
+        Levels();
+        Play();
+        _game.Do(() => GameManager.Instance.CurrentArcadeLevel = MatchResultsScreen.MAX_ARCADE_LEVEL);
+        results = Lose(0);
+        _pad.PressUntil(B, () => results.DynamicSpriteInfoDictionary.ContainsKey("arcadeStats"));
+        _pad.PressUntil(A, () => results.TextInfoDictionary.ContainsKey("finalScore"));
+        Assert.Equal(("0", "400000"), _game.Get(() => (results.TextInfoDictionary["arcadeCompletionBonus"].Text, results.TextInfoDictionary["finalScore"].Text)));
         _pad.PressUntil(B, () => Loading != null);
         _pad.SkipTips();
         _game.WaitFor<MainMenu>();
