@@ -173,14 +173,14 @@ public class FrameworkRulesTests
             _game.Do(() => manager.SetNextScreen(screen));
             _game.WaitFor<Bare>();
             _game.Step();
-            object sprite = _game.Get(() => ((IList)Field(Field(screen, "_dynamicSpriteContainer"), "_sprites"))[0]);
+            object sprite = _game.Get(() => MatchTests.Field<IList>(MatchTests.Field<object>(screen, "_dynamicSpriteContainer"), "_sprites")[0]);
             Assert.Equal(new Vector2(0.5f, 0.5f), sprite.GetType().GetProperty("UVSize").GetValue(sprite));
 
             _game.Do(() => manager.SetNextScreen(new Bare(false)));
             _game.StepUntil(() => screen.CurrentState == Screen.ScreenState.Inactive);
             _game.Do(() => manager.SetNextScreen(screen));
             _game.WaitFor<Bare>();
-            Assert.Contains(screen.StaticSpriteContainer, _game.Get(() => ((IList)Field(group.ObjectManager, "_objects")).Cast<object>().ToArray()));
+            Assert.Contains(screen.StaticSpriteContainer, _game.Get(() => MatchTests.Field<IList>(group.ObjectManager, "_objects").Cast<object>().ToArray()));
         }
         finally
         {
@@ -236,13 +236,6 @@ public class FrameworkRulesTests
             Assert.Equal(half.Count(c => c == '\n'), lines);
             Assert.InRange(lines, 1, rows.Count - 1);
         });
-    }
-
-    private static object Field(object owner, string name)
-    {
-        for (Type type = owner.GetType(); ; type = type.BaseType)
-            if (type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance) is FieldInfo field)
-                return field.GetValue(owner);
     }
 
     /// <summary>A menu whose scrolling can be called without waiting out the scroll delay.</summary>

@@ -86,7 +86,7 @@ public class MatchTests : IDisposable
         _game.WaitFor<MainMenu>();
     }
 
-    private static T Field<T>(object o, string name) =>
+    internal static T Field<T>(object o, string name) =>
         (T)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
 
     private static int _keys;
