@@ -10,21 +10,21 @@ namespace ParticleSystem
     {
         public Dictionary<string, ParticleGrouping> ParticleGroupings
         {
-            get { return _particleSystems; }
+            get { return _particleGroupings; }
         }
 
-        private Dictionary<string, ParticleGrouping> _particleSystems;
+        private Dictionary<string, ParticleGrouping> _particleGroupings;
 
         public ParticleManager()
         {
-            _particleSystems = new Dictionary<string, ParticleGrouping>();
+            _particleGroupings = new Dictionary<string, ParticleGrouping>();
         }
 
         public void Update(GameTime gameTime)
         {
             // Iterates over a snapshot, so a grouping may add or remove entries from the
             // dictionary during its update without breaking the loop.
-            foreach (KeyValuePair<string, ParticleGrouping> kvp in _particleSystems.ToArray())
+            foreach (KeyValuePair<string, ParticleGrouping> kvp in _particleGroupings.ToArray())
             {
                 kvp.Value.Update(gameTime);
             }
@@ -32,7 +32,7 @@ namespace ParticleSystem
 
         public void Draw(GameTime gameTime, SpriteBatch spriteBatch)
         {
-            foreach (KeyValuePair<string, ParticleGrouping> kvp in _particleSystems)
+            foreach (KeyValuePair<string, ParticleGrouping> kvp in _particleGroupings)
             {
                 kvp.Value.Draw(gameTime, spriteBatch);
             }
