@@ -43,7 +43,7 @@ namespace ParticleSystem
             // Go through and draw all the particles in our little soup
             foreach (Particle p in particles)
             {
-                if (p.Active == true)
+                if (p.Active)
                 {
                     // Runs from 0 at spawn to 1 at end of life.
                     float normalizedAge = p.TimeSinceStart / p.Lifetime;
