@@ -214,8 +214,8 @@ namespace BeamMachine
         {
             _controllers = controllers;
             // Throws if "screenName" was never added to the text dictionary.
-            TextInfo seventeenth = _textInfo["screenName"];
-            seventeenth.Text = "Press Start To Play";
+            TextInfo screenNameInfo = _textInfo["screenName"];
+            screenNameInfo.Text = "Press Start To Play";
         }
 
         public override void HandleInput(object caller, HandleInputEventArgs e)
