@@ -238,7 +238,7 @@ namespace BeamMachine
                 PlayerIndex index;
                 // The active controller indexes PlayerIndex only in 0 to 3; any other value falls
                 // back to input from every pad.
-                if (BeamMachineGame.Instance.ActiveController >= 0 && BeamMachineGame.Instance.ActiveController < 4)
+                if (BeamMachineGame.Instance.ActiveController >= 0 && BeamMachineGame.Instance.ActiveController < GameManager.MAX_CONTROLLERS)
                 {
                     index = (PlayerIndex)(BeamMachineGame.Instance.ActiveController);
 
