@@ -343,7 +343,7 @@ namespace BeamMachine
                 }
             }
 
-            if (index >= 0 && index < 4)
+            if (index >= 0 && index < GameManager.MAX_CONTROLLERS)
             {
                 bool inGame = false;
                 gamerpicSpriteInfo.SpriteName = dir.ToString() + "Gamerpic";
