@@ -112,7 +112,7 @@ namespace BeamMachine
             _staticSpriteContainer.Begin();
             // The position and size arguments are fractions of a 1280x720 layout, e.g. 1280 * .01
             // = 12.8 and 720 * .01 = 7.2.
-            _staticSpriteContainer.Add((Effect)_owner.EffectDictionary["background"], new Vector2(1280 * .01f, 720 * .01f), Vector2.Zero, 3.14159f, 0.0f);
+            _staticSpriteContainer.Add(_owner.EffectDictionary["background"], new Vector2(1280 * .01f, 720 * .01f), Vector2.Zero, 3.14159f, 0.0f);
             _staticSpriteContainer.End();
         }
 
