@@ -985,18 +985,18 @@ namespace BeamMachine
             _textInfo.Add("arcadeCompleted", scoreTitle);
 
             //info int
-            TextInfo retriesDisp = new TextInfo();
-            retriesDisp.Color = Color.White;
-            retriesDisp.FontType = FontTypes.PromptBodyFont;
-            retriesDisp.Size = Vector2.One * 0.9f;
-            retriesDisp.Alignment = TextAlignment.Right;
+            TextInfo completionBonusDisp = new TextInfo();
+            completionBonusDisp.Color = Color.White;
+            completionBonusDisp.FontType = FontTypes.PromptBodyFont;
+            completionBonusDisp.Size = Vector2.One * 0.9f;
+            completionBonusDisp.Alignment = TextAlignment.Right;
             // The bonus only applies when the last level was won. Every loss shows 0 here.
             if (GameManager.Instance.CurrentArcadeLevel == MatchResultsScreen.MAX_ARCADE_LEVEL && _loser == 2)
-                retriesDisp.Text = MatchResultsScreen.ARCADE_COMPLETION_BONUS.ToString();
+                completionBonusDisp.Text = MatchResultsScreen.ARCADE_COMPLETION_BONUS.ToString();
             else
-                retriesDisp.Text = "0";
-            retriesDisp.Position = new Vector2(750, 425);
-            _textInfo.Add("arcadeCompletionBonus", retriesDisp);
+                completionBonusDisp.Text = "0";
+            completionBonusDisp.Position = new Vector2(750, 425);
+            _textInfo.Add("arcadeCompletionBonus", completionBonusDisp);
 
             //don't allow the counter to go on until a second has passed so the player sees the display
             _timer = 1.0f;
