@@ -523,8 +523,8 @@ namespace BeamMachine
         /// <summary>
         /// handles all the stuff that happens after the match when the player has either won the last level in arcade mode or they lost
         /// </summary>
-        /// <param name="dt"></param>
-        private void _HandleArcadeCompletion(float dt)
+        /// <param name="timeLeft"></param>
+        private void _HandleArcadeCompletion(float timeLeft)
         {
             // Called once per arcade frame. Each handler advances _completionState itself once its
             // delay or count-up is finished.
