@@ -25,7 +25,7 @@ namespace Triangulator
             float probeLength = MathHelper.Max(A.Position.X - origin.X, B.Position.X - origin.X) * 2f;
             LineSegment segment = new LineSegment(new Vertex(origin, 0), new Vertex(origin + direction * probeLength, 0));
             Vector2? intersection = FindIntersection(this, segment);
-            return intersection.HasValue ? new float?(Vector2.Distance(origin, intersection.Value)) : default(float?);
+            return intersection.HasValue ? Vector2.Distance(origin, intersection.Value) : null;
         }
 
         public static Vector2? FindIntersection(LineSegment a, LineSegment b)
@@ -47,7 +47,7 @@ namespace Triangulator
             // endpoints included.
             if (MathHelper.Clamp(ua, 0f, 1f) != ua || MathHelper.Clamp(ub, 0f, 1f) != ub)
             {
-                return default(Vector2?);
+                return null;
             }
 
             return a.A.Position + (a.B.Position - a.A.Position) * ua;
