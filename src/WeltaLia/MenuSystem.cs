@@ -169,9 +169,9 @@ namespace WeltaLia
         #region Mehtods
         public void HandleInput(object caller, HandleInputEventArgs e)
         {
-            float elapsedTimeSeconds = (float)e.GameTime.ElapsedGameTime.TotalMilliseconds;
-            this._timeSinceLastScrollDown += elapsedTimeSeconds / 1000.0f;
-            this._timeSinceLastScrollUp += elapsedTimeSeconds / 1000.0f;
+            float elapsedMilliseconds = (float)e.GameTime.ElapsedGameTime.TotalMilliseconds;
+            this._timeSinceLastScrollDown += elapsedMilliseconds / 1000.0f;
+            this._timeSinceLastScrollUp += elapsedMilliseconds / 1000.0f;
             for (int i = 0; i < this._controllers.Count; i++)
             {
                 // Only indices 0 to 3 are PlayerIndex values; others, such as -1, are skipped.
