@@ -175,7 +175,7 @@ namespace WeltaLia
             for (int i = 0; i < this._controllers.Count; i++)
             {
                 // Only indices 0 to 3 are PlayerIndex values; others, such as -1, are skipped.
-                if (this._controllers[i] >= 0 && this._controllers[i] < 4)
+                if (this._controllers[i] >= 0 && this._controllers[i] < BeamMachine.GameManager.MAX_CONTROLLERS)
                 {
                     GamePadState tempState = GamePad.GetState((PlayerIndex)this._controllers[i]);
 
