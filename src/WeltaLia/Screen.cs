@@ -259,11 +259,11 @@ namespace WeltaLia
 
                                     // This rectangle is passed as the source rectangle of the Draw
                                     // call, so it picks the cell to sample from the texture.
-                                    Rectangle destinationRectangle = new Rectangle((int)x, (int)y, (int)width, (int)height);
+                                    Rectangle sourceRectangle = new Rectangle((int)x, (int)y, (int)width, (int)height);
                                     // Multiplying the colour by VisibilityLevel scales every
                                     // channel, including alpha, which is how pulsing and fading
                                     // are drawn.
-                                    _owner.SpriteBatch.Draw(tempTexture, spriteInfo.Position, destinationRectangle, spriteInfo.Color * spriteInfo.VisibilityLevel, spriteInfo.Rotation, originCenter,
+                                    _owner.SpriteBatch.Draw(tempTexture, spriteInfo.Position, sourceRectangle, spriteInfo.Color * spriteInfo.VisibilityLevel, spriteInfo.Rotation, originCenter,
                                         spriteInfo.Size, spriteInfo.SpriteEffect, layerDepth);
                                 }
                                 else
