@@ -347,10 +347,10 @@ namespace WeltaLia
         {
             // Layer depth falls by 0.1 per stacked screen: 1 screen gives 1.0 and 10 give 0.1, so
             // deeper stacks draw this overlay nearer the front; 11 or more give 0 or less.
-            float opacity = 0.1f * (11-_screenStack.Count);
+            float layerDepth = 0.1f * (11-_screenStack.Count);
             // The texture is scaled by 1280x720, so it is taken as a 1x1 pixel that covers the
             // whole 720p screen at half-strength black.
-            spriteBatch.Draw(BeamMachineGame.Instance.SceneInterfaceController.StackTexture, Vector2.Zero, null, Color.Black * 0.5f, 0.0f, Vector2.Zero, new Vector2(1280f, 720f), SpriteEffects.None, opacity);
+            spriteBatch.Draw(BeamMachineGame.Instance.SceneInterfaceController.StackTexture, Vector2.Zero, null, Color.Black * 0.5f, 0.0f, Vector2.Zero, new Vector2(1280f, 720f), SpriteEffects.None, layerDepth);
         }
         #region Helper Functions
         /// <summary>
