@@ -161,12 +161,12 @@ namespace WeltaLia
                 _preferences.TextureSampling = SamplingPreference.Anisotropic;
                 _preferences.LightingDetail = DetailPreference.Off;
 
-                SynapseGaming.LightingSystem.Rendering.Scene sg1 = BeamMachine.BeamMachineGame.Instance.Content.Load<SynapseGaming.LightingSystem.Rendering.Scene>("Lights/light_rig");
-                sg1.Name = "light_rig";
+                SynapseGaming.LightingSystem.Rendering.Scene lightRig = BeamMachine.BeamMachineGame.Instance.Content.Load<SynapseGaming.LightingSystem.Rendering.Scene>("Lights/light_rig");
+                lightRig.Name = "light_rig";
                 // The light rig goes to both the light manager and the object manager so its
                 // lights and objects both enter the scene.
-                LightManager.Submit(sg1);
-                ObjectManager.Submit(sg1);
+                LightManager.Submit(lightRig);
+                ObjectManager.Submit(lightRig);
 
                 // Preferences are applied after the rig is submitted, and the first screen is
                 // queued last, so screens only start once content and lighting are ready.
