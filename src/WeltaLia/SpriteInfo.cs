@@ -37,9 +37,9 @@ namespace WeltaLia
         public void SetFrame(int frame)
         {
             CurrentFrame = frame;
-            int i = CurrentFrame % FramesWide;
-            int j = CurrentFrame / FramesWide;
-            UVPostion = new Vector2(i, j);
+            int column = CurrentFrame % FramesWide;
+            int row = CurrentFrame / FramesWide;
+            UVPostion = new Vector2(column, row);
         }
     }
 
