@@ -273,22 +273,21 @@ namespace BeamMachine
                     machineMainMenuInfo.Visible = true;
                     machineMainMenuInfo.Size = Vector2.One * 0.5f;
 
-                    // This TransitionInfo belongs to the machine text sprite, whatever its
-                    // variable name suggests.
-                    TransitionInfo oevMainMenuTInfo = new TransitionInfo();
-                    oevMainMenuTInfo.SpriteInfo = machineMainMenuInfo;
-                    oevMainMenuTInfo.InitialSize = Vector2.One * 0.5f;
-                    oevMainMenuTInfo.ActiveSize = Vector2.One * 0.5f;
+                    // This TransitionInfo belongs to the machine text sprite.
+                    TransitionInfo machineMainMenuTInfo = new TransitionInfo();
+                    machineMainMenuTInfo.SpriteInfo = machineMainMenuInfo;
+                    machineMainMenuTInfo.InitialSize = Vector2.One * 0.5f;
+                    machineMainMenuTInfo.ActiveSize = Vector2.One * 0.5f;
                     // (0, 66.75) + (345, 85) = (345, 151.75), which puts the text directly under
                     // the animated logo.
-                    oevMainMenuTInfo.ActivePosition = _machineMainMenuOffset + _extremeBeamMainMenuPosition;
-                    oevMainMenuTInfo.ManagerTransitionOn = true;
-                    oevMainMenuTInfo.ManagerTransitionOff = false;
-                    oevMainMenuTInfo.InterpolatePosition = true;
-                    oevMainMenuTInfo.UseLastScreensFinalPos = true;
-                    oevMainMenuTInfo.UseLastScreensFinalSize = true;
+                    machineMainMenuTInfo.ActivePosition = _machineMainMenuOffset + _extremeBeamMainMenuPosition;
+                    machineMainMenuTInfo.ManagerTransitionOn = true;
+                    machineMainMenuTInfo.ManagerTransitionOff = false;
+                    machineMainMenuTInfo.InterpolatePosition = true;
+                    machineMainMenuTInfo.UseLastScreensFinalPos = true;
+                    machineMainMenuTInfo.UseLastScreensFinalSize = true;
 
-                    _transitionInfo.Add("machineLogo", oevMainMenuTInfo);
+                    _transitionInfo.Add("machineLogo", machineMainMenuTInfo);
                     _dynamicSpriteInfo.Add("machineLogo", machineMainMenuInfo);
                 }
 
