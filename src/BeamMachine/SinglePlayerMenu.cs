@@ -111,7 +111,7 @@ namespace BeamMachine
             this._staticSpriteContainer.Begin();
             // The size is the 1280x720 screen divided by 100, and the rotation is about pi, so the
             // background is drawn half turned.
-            this._staticSpriteContainer.Add((Effect)this._owner.EffectDictionary["background"], new Vector2(1280.0f / 100.0f, 720.0f / 100.0f), Vector2.Zero, 3.14159f, 0.0f);
+            this._staticSpriteContainer.Add(this._owner.EffectDictionary["background"], new Vector2(1280.0f / 100.0f, 720.0f / 100.0f), Vector2.Zero, 3.14159f, 0.0f);
             this._staticSpriteContainer.End();
         }
 
