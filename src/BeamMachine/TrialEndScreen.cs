@@ -64,7 +64,7 @@ namespace BeamMachine
 			// The Add must stay between Begin and End for the background to be registered in the
 			// container.
 			_staticSpriteContainer.Begin();
-			_staticSpriteContainer.Add((Effect)_owner.EffectDictionary["background"], new Vector2(12.8f, 7.2f), Vector2.Zero, 3.14159f, 0f);
+			_staticSpriteContainer.Add(_owner.EffectDictionary["background"], new Vector2(12.8f, 7.2f), Vector2.Zero, 3.14159f, 0f);
             _staticSpriteContainer.End();
             
 		}
