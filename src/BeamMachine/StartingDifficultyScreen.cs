@@ -90,7 +90,7 @@ namespace BeamMachine
             else
                 _leftArrowGlow.Visible = false;
 
-            if (_startingDifficultyLevel < 20)
+            if (_startingDifficultyLevel < MatchResultsScreen.MAX_ARCADE_LEVEL)
                 _rightArrowGlow.Visible = true;
             else
                 _rightArrowGlow.Visible = false;
@@ -204,7 +204,7 @@ namespace BeamMachine
         }
         void _IncreaseDifficulty()
         {
-            if (_startingDifficultyLevel < 20 && _timeSinceLastScroll > 0.1)
+            if (_startingDifficultyLevel < MatchResultsScreen.MAX_ARCADE_LEVEL && _timeSinceLastScroll > 0.1)
             {
                 _timeSinceLastScroll = 0;
 
