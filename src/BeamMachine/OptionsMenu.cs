@@ -443,7 +443,7 @@ namespace BeamMachine
                     // arrows sit 100 units either side of centre 640.
                     _leftArrowBase.Position = new Vector2(540, 230);
                     _leftArrowGlow.Position = new Vector2(540, 230);
-                    if (_settings.Difficulty > 0)
+                    if (_settings.Difficulty > Settings.DifficultyEnum.Easy)
                         _leftArrowGlow.Visible = true;
                     _rightArrowBase.Position = new Vector2(740, 230);
                     _rightArrowGlow.Position = new Vector2(740, 230);
@@ -494,7 +494,7 @@ namespace BeamMachine
             switch (_state)
             {
                 case OptionState.ModifyingDifficulty:
-                    if (_settings.Difficulty > 0)
+                    if (_settings.Difficulty > Settings.DifficultyEnum.Easy)
                         _leftArrowGlow.Visible = true;
                     else
                         _leftArrowGlow.Visible = false;
