@@ -96,24 +96,24 @@ namespace BeamMachine
 
             Vector2 size = new Vector2(0.9f, 0.9f);
 
-            TextInfo text = new TextInfo();
-            text.Size = size;
-            text.Alignment = Fonts.TextAlignment.Left;
-            text.Color = Color.Yellow;
-            text.FontType = Fonts.FontTypes.MainMenu;
-            text.Depth = 0;
-            text.Text = title;
+            TextInfo titleText = new TextInfo();
+            titleText.Size = size;
+            titleText.Alignment = Fonts.TextAlignment.Left;
+            titleText.Color = Color.Yellow;
+            titleText.FontType = Fonts.FontTypes.MainMenu;
+            titleText.Depth = 0;
+            titleText.Text = title;
             // The title sits 65 pixels above the first row, for example at (120, 245) with the
             // first row at y 310.
-            text.Position = new Vector2(_initialNamePosition.X, _initialNamePosition.Y - 65);
-            text.Visible = true;
+            titleText.Position = new Vector2(_initialNamePosition.X, _initialNamePosition.Y - 65);
+            titleText.Visible = true;
 
             if (_screen.TextInfoDictionary.ContainsKey("leaderboardTitle"))
             {
                 _screen.TextInfoDictionary.Remove("leaderboardTitle");
             }
 
-            _screen.TextInfoDictionary.Add("leaderboardTitle", text);
+            _screen.TextInfoDictionary.Add("leaderboardTitle", titleText);
         }
 
         /// <summary>
