@@ -270,27 +270,27 @@ namespace BeamMachine
             this._transitionInfo.Add("drLisLogoBase", tempTransitionInfo);
             this._dynamicSpriteInfo.Add("drLisLogoBase", tempInfo);
 
-            SpriteInfo tempInfo2 = new SpriteInfo();
-            tempInfo2.SpriteName = "drLisLogoGlow";
-            tempInfo2.Depth = 0.0f;
-            tempInfo2.Visible = true;
-            tempInfo2.Rotation = -0.3f;
-            tempInfo2.PulseTime = 1.0f;
-            tempInfo2.VisibilityLevel = 0.75f;
-            tempInfo2.Size = Vector2.One * 0.5f;
+            SpriteInfo glowInfo = new SpriteInfo();
+            glowInfo.SpriteName = "drLisLogoGlow";
+            glowInfo.Depth = 0.0f;
+            glowInfo.Visible = true;
+            glowInfo.Rotation = -0.3f;
+            glowInfo.PulseTime = 1.0f;
+            glowInfo.VisibilityLevel = 0.75f;
+            glowInfo.Size = Vector2.One * 0.5f;
 
-            TransitionInfo tempTransitionInfo2 = new TransitionInfo();
-            tempTransitionInfo2.SpriteInfo = tempInfo2;
-            tempTransitionInfo2.ManagerTransitionOn = true;
-            tempTransitionInfo2.ManagerTransitionOff = false;
-            tempTransitionInfo2.InterpolatePosition = true;
-            tempTransitionInfo2.UseLastScreensFinalPos = true;
-            tempTransitionInfo2.UseLastScreensFinalSize = true;
-            tempTransitionInfo2.ActivePosition = this._drLisMainMenuOffset + this._extremeBeamMainMenuPosition;
-            tempTransitionInfo2.ActiveSize = Vector2.One * 0.5f;
+            TransitionInfo glowTransitionInfo = new TransitionInfo();
+            glowTransitionInfo.SpriteInfo = glowInfo;
+            glowTransitionInfo.ManagerTransitionOn = true;
+            glowTransitionInfo.ManagerTransitionOff = false;
+            glowTransitionInfo.InterpolatePosition = true;
+            glowTransitionInfo.UseLastScreensFinalPos = true;
+            glowTransitionInfo.UseLastScreensFinalSize = true;
+            glowTransitionInfo.ActivePosition = this._drLisMainMenuOffset + this._extremeBeamMainMenuPosition;
+            glowTransitionInfo.ActiveSize = Vector2.One * 0.5f;
 
-            this._transitionInfo.Add("drLisLogoGlow", tempTransitionInfo2);
-            this._dynamicSpriteInfo.Add("drLisLogoGlow", tempInfo2);
+            this._transitionInfo.Add("drLisLogoGlow", glowTransitionInfo);
+            this._dynamicSpriteInfo.Add("drLisLogoGlow", glowInfo);
         }
 
         protected void _CreateMenu()
