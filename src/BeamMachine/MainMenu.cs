@@ -238,7 +238,7 @@ namespace BeamMachine
                     extremeBeamMainMenuInfo.FramesTall = 3;
                     extremeBeamMainMenuInfo.FramesWide = 2;
                     extremeBeamMainMenuInfo.RandomStartFrame = false;
-                    extremeBeamMainMenuInfo.UVPostion = new Vector2(1, 1);
+                    extremeBeamMainMenuInfo.UVPosition = new Vector2(1, 1);
                     // A UV width of 0.5 matches one column of the two-column sheet.
                     extremeBeamMainMenuInfo.UVSize = new Vector2(0.5f, 0);
                     extremeBeamMainMenuInfo.Visible = true;

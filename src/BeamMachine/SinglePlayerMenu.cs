@@ -200,7 +200,7 @@ namespace BeamMachine
             tempInfo.FramesWide = 2;
             tempInfo.RandomStartFrame = false;
             tempInfo.UVSize = new Vector2(0.5f, 0.333f);
-            tempInfo.UVPostion = new Vector2(1f, 1f);
+            tempInfo.UVPosition = new Vector2(1f, 1f);
             tempInfo.Visible = true;
             tempInfo.TimePerFrame = 0.4f;
             tempInfo.Size = Vector2.One * 0.5f;

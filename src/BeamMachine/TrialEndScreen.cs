@@ -192,7 +192,7 @@ namespace BeamMachine
             extremeBeamAnimInfo.FramesTall = 3;
             extremeBeamAnimInfo.FramesWide = 2;
             extremeBeamAnimInfo.RandomStartFrame = false;
-            extremeBeamAnimInfo.UVPostion = new Vector2(1, 1);
+            extremeBeamAnimInfo.UVPosition = new Vector2(1, 1);
             extremeBeamAnimInfo.UVSize = new Vector2(.5f, 0);
             extremeBeamAnimInfo.Visible = true;
             extremeBeamAnimInfo.TimePerFrame = .4f;

@@ -98,7 +98,7 @@ namespace WeltaLia
                             int xPosition = animSpriteInfo.CurrentFrame % animSpriteInfo.FramesWide;
                             int yPosition = animSpriteInfo.CurrentFrame / animSpriteInfo.FramesWide;
 
-                            animSpriteInfo.UVPostion = new Vector2(xPosition, yPosition);
+                            animSpriteInfo.UVPosition = new Vector2(xPosition, yPosition);
                         }
                     }
                 }

@@ -212,7 +212,7 @@ namespace WeltaLia
                                 // Material sprites get an extra half turn added to their rotation.
                                 // Texture sprites below use the rotation unchanged.
                                 _dynamicSpriteContainer.Add(effect, spriteInfo.Size, spriteInfo.Position, spriteInfo.Rotation + MathHelper.Pi, 
-                                    originCenter, spriteInfo.UVSize, spriteInfo.UVPostion, layerDepth);
+                                    originCenter, spriteInfo.UVSize, spriteInfo.UVPosition, layerDepth);
                             }
                             else
                             {
@@ -248,11 +248,11 @@ namespace WeltaLia
                                     // centre of the chosen cell rather than the whole texture.
                                     originCenter = originCenter * spriteInfo.UVSize;
 
-                                    // UVPostion counts whole cells, not pixels. For example, a
+                                    // UVPosition counts whole cells, not pixels. For example, a
                                     // 256-pixel-wide texture with UVSize.X 0.25 has 64-pixel
-                                    // cells, so UVPostion.X 2 starts at x = 128.
-                                    float x = spriteInfo.UVPostion.X * (spriteInfo.UVSize.X * tempTexture.Width);
-                                    float y = spriteInfo.UVPostion.Y * (spriteInfo.UVSize.Y * tempTexture.Height);
+                                    // cells, so UVPosition.X 2 starts at x = 128.
+                                    float x = spriteInfo.UVPosition.X * (spriteInfo.UVSize.X * tempTexture.Width);
+                                    float y = spriteInfo.UVPosition.Y * (spriteInfo.UVSize.Y * tempTexture.Height);
 
                                     float width = spriteInfo.UVSize.X * tempTexture.Width;
                                     float height = spriteInfo.UVSize.Y * tempTexture.Height;

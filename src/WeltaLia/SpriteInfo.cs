@@ -9,7 +9,7 @@ namespace WeltaLia
         /// <summary>
         /// In AnimatedSpriteInfo this holds a frame's column and row, not texture coordinates.
         /// </summary>
-        public Vector2 UVPostion;
+        public Vector2 UVPosition;
         public Vector2 UVSize;
         public bool IsMaterial = false;
         public bool UseBaseInterfaceDictionary;
@@ -39,7 +39,7 @@ namespace WeltaLia
             CurrentFrame = frame;
             int column = CurrentFrame % FramesWide;
             int row = CurrentFrame / FramesWide;
-            UVPostion = new Vector2(column, row);
+            UVPosition = new Vector2(column, row);
         }
     }
 
