@@ -65,9 +65,6 @@ namespace BeamMachine
         private bool _isGameStarted;
         private bool _gameOver;
 
-        /// <summary>
-        /// Must keep the exact name "Paused"? No: this pauses beam animations only.
-        /// </summary>
         private int _ballCounter;
 
         private float _gameOverTimeout = 0;
