@@ -48,7 +48,7 @@ namespace BeamMachine
         private List<BallGroup> _ballGroups;
         private List<BoardComponent> _boards;
 
-        private float _controlFallSpeedIncreaseInterval = 0;
+        private float _timeSinceSpeedIncrease = 0;
         private float _currentSpeedIncreaseInterval = 0;
         private float _scoreModifier = 0;
 
@@ -489,7 +489,7 @@ namespace BeamMachine
             }
             // Restarts the speed-up timer; the boards' fall intervals are reset by the boards
             // themselves or by the arcade setup.
-            _controlFallSpeedIncreaseInterval = 0;
+            _timeSinceSpeedIncrease = 0;
             _isGameStarted = true;
         }
 
@@ -700,15 +700,15 @@ namespace BeamMachine
         {
             // Every time the accumulated time passes the interval, every board speeds up together
             // by FALL_SPEED_FALLOFF.
-            if (_controlFallSpeedIncreaseInterval > _currentSpeedIncreaseInterval)
+            if (_timeSinceSpeedIncrease > _currentSpeedIncreaseInterval)
             {
-                _controlFallSpeedIncreaseInterval = 0;
+                _timeSinceSpeedIncrease = 0;
                 for (int i = 0; i < _boards.Count; i++)
                 {
                     _boards[i].Controller.ControlledFallInterval = _boards[i].Controller.ControlledFallInterval * FALL_SPEED_FALLOFF;
                 }
             }
-            _controlFallSpeedIncreaseInterval += dt;
+            _timeSinceSpeedIncrease += dt;
         }
 
         /// <summary>
