@@ -387,8 +387,8 @@ namespace BeamMachine
             }
             else if (_currentArcadeDifficultyLevel > 5 && _currentArcadeDifficultyLevel <= 10)
             {
-                int tempLevel = _currentArcadeDifficultyLevel - 5;
-                value = (6 - tempLevel) / 5.0f;
+                int levelInBand = _currentArcadeDifficultyLevel - 5;
+                value = (6 - levelInBand) / 5.0f;
                 _currentSpeedIncreaseInterval = MathHelper.Lerp(TIME_BEFORE_SPEED_INCREASE_HARD, TIME_BEFORE_SPEED_INCREASE_MEDIUM, value);
                 _scoreModifier = MathHelper.Lerp(HARD_SCORE_MODIFIER, MEDIUM_SCORE_MODIFIER, value);
                 controlFallBase = MathHelper.Lerp(10.0f / 100.0f, 25.0f / 100.0f, value);
@@ -396,8 +396,8 @@ namespace BeamMachine
             }
             else if (_currentArcadeDifficultyLevel > 10 && _currentArcadeDifficultyLevel <= 15)
             {
-                int tempLevel = _currentArcadeDifficultyLevel - 10;
-                value = (6 - tempLevel) / 5.0f;
+                int levelInBand = _currentArcadeDifficultyLevel - 10;
+                value = (6 - levelInBand) / 5.0f;
                 _currentSpeedIncreaseInterval = MathHelper.Lerp(TIME_BEFORE_SPEED_INCREASE_EXPERT, TIME_BEFORE_SPEED_INCREASE_HARD, value);
                 _scoreModifier = MathHelper.Lerp(EXPERT_SCORE_MODIFIER, HARD_SCORE_MODIFIER, value);
                 controlFallBase = MathHelper.Lerp(5.0f / 100.0f, 10.0f / 100.0f, value);
@@ -405,8 +405,8 @@ namespace BeamMachine
             }
             else
             {
-                int tempLevel = _currentArcadeDifficultyLevel - 15;
-                value = (6 - tempLevel) / 5.0f;
+                int levelInBand = _currentArcadeDifficultyLevel - 15;
+                value = (6 - levelInBand) / 5.0f;
                 _currentSpeedIncreaseInterval = MathHelper.Lerp(TIME_BEFORE_SPEED_INCREASE_EXPERT - 6, TIME_BEFORE_SPEED_INCREASE_EXPERT, value);
                 _scoreModifier = MathHelper.Lerp(EXPERT_SCORE_MODIFIER + 1, EXPERT_SCORE_MODIFIER, value);
                 controlFallBase = MathHelper.Lerp(2.5f / 100.0f, 5.0f / 100.0f, value);
