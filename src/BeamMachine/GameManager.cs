@@ -212,22 +212,22 @@ namespace BeamMachine
                     // dictionary.
                     WeltaLia.ScreenManager sm = BeamMachineGame.Instance.SceneInterfaceController.CurrentInterface.ScreenManager;
                     sm.SetNextScreen(PauseMenu.Instance);
-                    foreach (KeyValuePair<string, WeltaLia.SpriteInfo> key in PlayScreen.DynamicSpriteInfoDictionary)
+                    foreach (KeyValuePair<string, WeltaLia.SpriteInfo> entry in PlayScreen.DynamicSpriteInfoDictionary)
                     {
-                        if (key.Value is WeltaLia.AnimatedSpriteInfo && key.Key.Contains("Beam"))
+                        if (entry.Value is WeltaLia.AnimatedSpriteInfo && entry.Key.Contains("Beam"))
                         {
-                            WeltaLia.AnimatedSpriteInfo asi = (WeltaLia.AnimatedSpriteInfo)key.Value;
+                            WeltaLia.AnimatedSpriteInfo asi = (WeltaLia.AnimatedSpriteInfo)entry.Value;
                             asi.IsPaused = true;
                         }
                     }
                 }
                 else
                 {
-                    foreach (KeyValuePair<string, WeltaLia.SpriteInfo> key in PlayScreen.DynamicSpriteInfoDictionary)
+                    foreach (KeyValuePair<string, WeltaLia.SpriteInfo> entry in PlayScreen.DynamicSpriteInfoDictionary)
                     {
-                        if (key.Value is WeltaLia.AnimatedSpriteInfo && key.Key.Contains("Beam"))
+                        if (entry.Value is WeltaLia.AnimatedSpriteInfo && entry.Key.Contains("Beam"))
                         {
-                            WeltaLia.AnimatedSpriteInfo asi = (WeltaLia.AnimatedSpriteInfo)key.Value;
+                            WeltaLia.AnimatedSpriteInfo asi = (WeltaLia.AnimatedSpriteInfo)entry.Value;
                             asi.IsPaused = false;
                         }
                     }
