@@ -151,7 +151,7 @@ namespace BeamMachine
                 // An index outside 0-3 leaves _activeController unchanged and detaches both
                 // sign-change handlers. A negative index later cast to PlayerIndex matches no
                 // gamer.
-                if( value >= 4 || value < 0 )
+                if( value >= GameManager.MAX_CONTROLLERS || value < 0 )
                 {
                     _activeControllerSignedIn = false;
                     SignedInGamer.SignedOut -= _ActiveControllerSignOut;
