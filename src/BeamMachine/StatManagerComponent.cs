@@ -36,7 +36,7 @@ namespace BeamMachine
             _statData = new List<ProfileStatData>();
             // One guest slot for each controller index 0 to 3. Each stays null until
             // InitializeProfileStatData runs for that index while no gamer is signed in there.
-            _noProfileStatData = new ProfileStatData[4];
+            _noProfileStatData = new ProfileStatData[GameManager.MAX_CONTROLLERS];
         }
 
         #region ProfileStats
@@ -52,7 +52,7 @@ namespace BeamMachine
             {
                 /// if the controller # has an index and they were signed in when they started
                 /// the challenge, go ahead and make them record any stats.
-                if(controllersIndexes[i] >= 0 && controllersIndexes[i] < 4)
+                if(controllersIndexes[i] >= 0 && controllersIndexes[i] < GameManager.MAX_CONTROLLERS)
                 {
                     // The loop index is the board and the stored value is its controller. Values
                     // outside 0 to 3, such as -1, record nothing.
