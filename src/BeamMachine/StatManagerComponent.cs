@@ -357,13 +357,13 @@ namespace BeamMachine
         /// </summary>
         private void _UpdateVersusStats(ref List<VersusPlayerStats> data, bool didWin, int boardIndex)
         {
-            // If boardIndex == 0, then put the index as 1, otherwise the oppponent is boardndex 0
-            int index = (boardIndex == 0) ? 1 : 0;
+            // If boardIndex == 0, then put the opponentIndex as 1, otherwise the oppponent is boardIndex 0
+            int opponentIndex = (boardIndex == 0) ? 1 : 0;
             String name = String.Empty;
             SignedInGamerCollection gamers = Gamer.SignedInGamers;
             for (int i = 0; i < gamers.Count; i++)
             {
-                if (gamers[i].PlayerIndex == (PlayerIndex)GameManager.Instance.ControllerIndexes[index])
+                if (gamers[i].PlayerIndex == (PlayerIndex)GameManager.Instance.ControllerIndexes[opponentIndex])
                 {
                     name = gamers[i].Gamertag;
                     break;
