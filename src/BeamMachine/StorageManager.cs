@@ -18,7 +18,7 @@ namespace BeamMachine
 		#region Storage Members
 
 		private SharedSaveDevice _sharedSaveDevice;
-		private PlayerSaveDevice[] _playerSaveDevices = new PlayerSaveDevice[4];
+		private PlayerSaveDevice[] _playerSaveDevices = new PlayerSaveDevice[GameManager.MAX_CONTROLLERS];
 		private string _storageName = string.Empty;
 		private Microsoft.Xna.Framework.Storage.StorageContainer _container;
 		private bool _isSaving;
