@@ -43,17 +43,17 @@ namespace BeamMachine
 					foreach (var component in BeamMachineGame.Instance.Components)
 					{
 						// The cast throws if any registered component is not a GameComponent.
-						GameComponent component1 = (GameComponent)component;
-						if (component1 is GamerServicesComponent)
+						GameComponent gameComponent = (GameComponent)component;
+						if (gameComponent is GamerServicesComponent)
 						{
 							gamerServices = true;
 						}
 					}
 					if (!gamerServices)
 					{
-						var gamer = new GamerServicesComponent(BeamMachineGame.Instance);
-						BeamMachineGame.Instance.Components.Add(gamer);
-						gamer.Initialize();
+						var gamerServicesComponent = new GamerServicesComponent(BeamMachineGame.Instance);
+						BeamMachineGame.Instance.Components.Add(gamerServicesComponent);
+						gamerServicesComponent.Initialize();
 					}
 				}
 				return _instance;
@@ -206,10 +206,10 @@ namespace BeamMachine
 					// title screen.
 					if (!StorageManager.Instance.SharedSaveDevice.IsReady)
 					{
-						string text = "Unable to access the storage device at this time.  Returning to the Title Screen to prevent data corruption.";
+						string helpText = "Unable to access the storage device at this time.  Returning to the Title Screen to prevent data corruption.";
 						BeamMachineGame.Instance.SceneInterfaceController.CreatePrompt(
 							"WARNING",
-							text,
+							helpText,
 							null,
 							BeamMachineGame.Instance.DestroyPrompt,
 							new List<int>() { (int)Microsoft.Xna.Framework.PlayerIndex.One, (int)Microsoft.Xna.Framework.PlayerIndex.Two, (int)Microsoft.Xna.Framework.PlayerIndex.Three, (int)Microsoft.Xna.Framework.PlayerIndex.Four },
@@ -222,10 +222,10 @@ namespace BeamMachine
 					{
 						// A ready device that still failed is treated as corrupt data, and only
 						// the active controller may choose to overwrite it.
-						string text = "The current save data is corrupted and needs to be deleted.  Would you like to overwrite the save data now?";
+						string helpText = "The current save data is corrupted and needs to be deleted.  Would you like to overwrite the save data now?";
 						BeamMachineGame.Instance.SceneInterfaceController.CreatePrompt(
 							"WARNING",
-							text,
+							helpText,
 							BeamMachineGame.Instance.OverwriteSaveData,
 							BeamMachineGame.Instance.DestroyPrompt,
 							new List<int>() { BeamMachineGame.Instance.ActiveController },
