@@ -262,10 +262,9 @@ namespace BeamMachine
 			EasyStorageSettings.SetSupportedLanguages(Language.English);
 
 			PlayerSaveDevice playerDevice = new PlayerSaveDevice(index);
-			int indexInt = (int)index;
 			// The player index is used as the slot, so the four slots match PlayerIndex One to
 			// Four.
-			_playerSaveDevices[indexInt] = playerDevice;
+			_playerSaveDevices[(int)index] = playerDevice;
 
 			if (promptForDevice)
 			{
