@@ -197,24 +197,24 @@ namespace BeamMachine
                         {
                             // After the decrement, 0 means ball 0 is blocked and 1 means ball 1 is
                             // blocked. The index of the other ball, the one still free, goes into
-                            // tIndex.
+                            // freeBallIndex.
                             collideValue--;
-                            int tIndex = 0;
-                            FallGroup tFallGroup = new FallGroup();
+                            int freeBallIndex = 0;
+                            FallGroup freeBallGroup = new FallGroup();
                             if (collideValue == 0)
                             {
-                                tIndex = collideValue + 1;
+                                freeBallIndex = collideValue + 1;
                             }
                             else
                             {
-                                tIndex = collideValue - 1;
+                                freeBallIndex = collideValue - 1;
                             }
-                            tFallGroup.Balls.Add(_ctrlFallGroup.Balls[tIndex]);
+                            freeBallGroup.Balls.Add(_ctrlFallGroup.Balls[freeBallIndex]);
                             // Removing the free ball leaves the controlled group with a single
                             // ball. Any later code that reads Balls[1] on this group has to allow
                             // for that.
-                            _ctrlFallGroup.Balls.RemoveAt(tIndex);
-                            _owner.FallGroups.Add(tFallGroup);
+                            _ctrlFallGroup.Balls.RemoveAt(freeBallIndex);
+                            _owner.FallGroups.Add(freeBallGroup);
                             break;
                         }
                     case (3):
