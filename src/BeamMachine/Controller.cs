@@ -460,12 +460,12 @@ namespace BeamMachine
                         if (_IsValidOffsetRotation(offset))
                         {
                             _timeSinceLastRotation = 0.0f;
-                            BallComponent tempBall = _ctrlFallGroup.Balls[0];
+                            BallComponent pivotBall = _ctrlFallGroup.Balls[0];
                             BallComponent ball = _ctrlFallGroup.Balls[1];
                             // Ball 1 has to read ball 0's position before ball 0 moves, so these
                             // two calls cannot be swapped.
-                            MoveBallToPos(ball, tempBall.BallSpriteInfo.Position, true);
-                            MoveBallToPos(tempBall, tempBall.BallSpriteInfo.Position + offset, true);
+                            MoveBallToPos(ball, pivotBall.BallSpriteInfo.Position, true);
+                            MoveBallToPos(pivotBall, pivotBall.BallSpriteInfo.Position + offset, true);
                             _UpdateSecondaryBallPosition(dir);
                             _ctrlFallGroup.UpdateBottomBall();
                         }
