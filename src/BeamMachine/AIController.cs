@@ -162,14 +162,14 @@ namespace BeamMachine
 
             // Centre X of column 1, and each further column adds one tile width. Example: extent
             // 100 and tile width 40 give a column 3 centre of 100 + 20 + 80 = 200.
-            float leftBoard = (_owner.TopLeftBoardExtent.X + (_owner.Grid.TileSize.X / 2)); // left part of board
-            leftBoard = leftBoard + (_owner.Grid.TileSize.X * (_clawColumn - 1));
+            float columnCentreX = (_owner.TopLeftBoardExtent.X + (_owner.Grid.TileSize.X / 2)); // left part of board
+            columnCentreX = columnCentreX + (_owner.Grid.TileSize.X * (_clawColumn - 1));
 
-            if (currSpawnPos.X > leftBoard)
+            if (currSpawnPos.X > columnCentreX)
             {
                 _MoveActiveClawLeft();
             }
-            else if (currSpawnPos.X < leftBoard)
+            else if (currSpawnPos.X < columnCentreX)
             {
                 _MoveActiveClawRight();
             }
@@ -710,9 +710,9 @@ namespace BeamMachine
                 // The randomly chosen tile becomes the steering target at index 0.
                 _targetTiles[0] = _targetTiles[chance];
 
-                int ficeFifty = rand.Next(0, 2);
+                int fiftyFifty = rand.Next(0, 2);
 
-                if (ficeFifty == 0)
+                if (fiftyFifty == 0)
                 {
                     _targetBall = _owner.BallSpawnController.ActiveClaw.MainBall;
                 }
