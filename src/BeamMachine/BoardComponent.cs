@@ -364,7 +364,7 @@ namespace BeamMachine
                 if( !WaitingForWin && _boardState != BoardState.GameOver )
                 {
                     _ballSpawnController.ProcessTick( elapsedTime );
-                    _controller.Update((float)elapsedTime);
+                    _controller.Update(elapsedTime);
                 }
                 else
                 {
