@@ -596,7 +596,7 @@ namespace BeamMachine
         {
             // Indexes 0 to 3 get a PlayerController. Any other value, including a negative one,
             // gives an AIController with index -1. Both move by half a tile height.
-            if ( controllerIdx >= 0 && controllerIdx < 4 )
+            if ( controllerIdx >= 0 && controllerIdx < GameManager.MAX_CONTROLLERS )
             {
                 _controller = new PlayerController( this, _controlledFallGroup, _grid.TileSize.Y / 2f, controllerIdx );
             }
