@@ -329,7 +329,7 @@ namespace BeamMachine
                     // dropping order.
                     y = -70 - (_board.Grid.TileSize.Y * (num_balls_dropped - 1));
                     _board.GrayBalls[0].BallSpriteInfo.Position = new Vector2(x, y);
-                    _board.GrayBalls[0].BallSpriteInfo.Depth = 0.025f;
+                    _board.GrayBalls[0].BallSpriteInfo.Depth = BoardComponent.BALL_DEPTH;
                     _groups[choice].Balls.Add(_board.GrayBalls[0]);
                     _board.GrayBalls.RemoveAt(0);
                     ball_counter++;
@@ -347,7 +347,7 @@ namespace BeamMachine
                         x = _board.TopLeftBoardExtent.X + (_board.Grid.TileSize.X / 2) + (_board.Grid.TileSize.X * i);
                         y = -70 - (_board.Grid.TileSize.Y * (num_balls_dropped - 1));
                         _board.GrayBalls[0].BallSpriteInfo.Position = new Vector2(x, y);
-                        _board.GrayBalls[0].BallSpriteInfo.Depth = 0.025f;
+                        _board.GrayBalls[0].BallSpriteInfo.Depth = BoardComponent.BALL_DEPTH;
                         _groups[i].Balls.Add(_board.GrayBalls[0]);
                         _board.GrayBalls.RemoveAt(0);
                         ball_counter++;
@@ -534,8 +534,8 @@ namespace BeamMachine
             _claws[0].SecondaryBall.BallSpriteInfo.SpriteName = mainString + "Ball";
             _claws[0].MainBall.BallSpriteInfo.SpriteName = secondString + "Ball";
 
-            _claws[0].SecondaryBall.BallSpriteInfo.Depth = 0.025f;
-            _claws[0].MainBall.BallSpriteInfo.Depth = 0.025f;
+            _claws[0].SecondaryBall.BallSpriteInfo.Depth = BoardComponent.BALL_DEPTH;
+            _claws[0].MainBall.BallSpriteInfo.Depth = BoardComponent.BALL_DEPTH;
 
             _claws[0].SecondaryBall.BallSpriteInfo.Size = Vector2.One * 0.8f;
             _claws[0].MainBall.BallSpriteInfo.Size = Vector2.One * 0.8f;
@@ -654,8 +654,8 @@ namespace BeamMachine
             main.BallSpriteInfo.SpriteName = mainString + "Ball";
             secondary.BallSpriteInfo.SpriteName = secondString + "Ball";
 
-            main.BallSpriteInfo.Depth = 0.025f;
-            secondary.BallSpriteInfo.Depth = 0.025f;
+            main.BallSpriteInfo.Depth = BoardComponent.BALL_DEPTH;
+            secondary.BallSpriteInfo.Depth = BoardComponent.BALL_DEPTH;
 
             main.BallSpriteInfo.Size = Vector2.One * 0.8f;
             secondary.BallSpriteInfo.Size = Vector2.One * 0.8f;
@@ -715,7 +715,7 @@ namespace BeamMachine
                 ball.Type = BallType.Gray;
                 ball.BallSpriteInfo.SpriteName = "GrayBall";
                 ball.BallSpriteInfo.Position = new Vector2(0, -50);
-                ball.BallSpriteInfo.Depth = 0.025f;
+                ball.BallSpriteInfo.Depth = BoardComponent.BALL_DEPTH;
                 ball.BallSpriteInfo.Size = Vector2.One * 0.625f;
                 ball.Key = "ball" + GameManager.Instance.BallCounter++;
                 _board.GrayBalls.Add(ball);
