@@ -706,7 +706,7 @@ namespace BeamMachine
         /// </summary>
         public void SpawnGrayBalls(int score)
         {
-            int num = (int)(score / 100);
+            int num = score / 100;
 
             for (int i = 0; i < num; i++)
             {
