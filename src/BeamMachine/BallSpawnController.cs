@@ -295,14 +295,14 @@ namespace BeamMachine
         void _SetupGrayBallFallGroups()
         {
             Random rnd = new Random();
-            int num_balls_dropped = 1;
+            int rowNumber = 1;
             int ball_counter = 0;
             float x, y;
             
             // list to keep track of which columns we've used
             List<int> filledChoices = new List<int>();
 
-            FallGroup[] _groups = new FallGroup[6];
+            FallGroup[] columnGroups = new FallGroup[6];
 
             while (_board.GrayBalls.Count > 0)
             {
@@ -319,18 +319,18 @@ namespace BeamMachine
                     } while (filledChoices.Contains(choice));
                     filledChoices.Add(choice);
                     
-                    if (_groups[choice] == null)
+                    if (columnGroups[choice] == null)
                     {
-                        _groups[choice] = new FallGroup();
+                        columnGroups[choice] = new FallGroup();
                     }
                     // hardcoding some numbers since these are adjusted based on screen resolution.
                     x = _board.TopLeftBoardExtent.X + (_board.Grid.TileSize.X / 2) + (_board.Grid.TileSize.X * choice);
                     // Each later row starts one tile further above the board, so columns stack in
                     // dropping order.
-                    y = -70 - (_board.Grid.TileSize.Y * (num_balls_dropped - 1));
+                    y = -70 - (_board.Grid.TileSize.Y * (rowNumber - 1));
                     _board.GrayBalls[0].BallSpriteInfo.Position = new Vector2(x, y);
                     _board.GrayBalls[0].BallSpriteInfo.Depth = BoardComponent.BALL_DEPTH;
-                    _groups[choice].Balls.Add(_board.GrayBalls[0]);
+                    columnGroups[choice].Balls.Add(_board.GrayBalls[0]);
                     _board.GrayBalls.RemoveAt(0);
                     ball_counter++;
                 }
@@ -339,21 +339,21 @@ namespace BeamMachine
                     // if we don't have enough balls to have any randomness just fill em up bub
                     for (int i = 0; i < 6; i++)
                     {
-                        if (_groups[i] == null)
+                        if (columnGroups[i] == null)
                         {
-                            _groups[i] = new FallGroup();
+                            columnGroups[i] = new FallGroup();
                         }
                         // hardcoding some numbers since these are adjusted based on screen resolution.
                         x = _board.TopLeftBoardExtent.X + (_board.Grid.TileSize.X / 2) + (_board.Grid.TileSize.X * i);
-                        y = -70 - (_board.Grid.TileSize.Y * (num_balls_dropped - 1));
+                        y = -70 - (_board.Grid.TileSize.Y * (rowNumber - 1));
                         _board.GrayBalls[0].BallSpriteInfo.Position = new Vector2(x, y);
                         _board.GrayBalls[0].BallSpriteInfo.Depth = BoardComponent.BALL_DEPTH;
-                        _groups[i].Balls.Add(_board.GrayBalls[0]);
+                        columnGroups[i].Balls.Add(_board.GrayBalls[0]);
                         _board.GrayBalls.RemoveAt(0);
                         ball_counter++;
                     }
                     ball_counter = 0;
-                    num_balls_dropped++;
+                    rowNumber++;
 
                 }
             }
@@ -362,9 +362,9 @@ namespace BeamMachine
             // board wait on nothing.
             for (int i = 0; i < 6; i++)
             {
-                if (_groups[i] != null && _groups[i].Balls.Count > 0)
+                if (columnGroups[i] != null && columnGroups[i].Balls.Count > 0)
                 {
-                    _board.FallGroups.Add(_groups[i]);
+                    _board.FallGroups.Add(columnGroups[i]);
                 }
             }
 
@@ -689,8 +689,8 @@ namespace BeamMachine
         /// </summary>
         public bool IsSpawnBlocked()
         {
-            var left = _currentBallSpawnPosition + new Vector2(0, _board.Grid.TileSize.Y / 2);
-            var bc = _board.Grid.PickTile(left).Object;
+            var spawnTilePosition = _currentBallSpawnPosition + new Vector2(0, _board.Grid.TileSize.Y / 2);
+            var bc = _board.Grid.PickTile(spawnTilePosition).Object;
             if (bc != null)
             {
                 _claws[0].ClawSprite.CurrentFrame = 0;
@@ -706,9 +706,9 @@ namespace BeamMachine
         /// </summary>
         public void SpawnGrayBalls(int score)
         {
-            int num = score / 100;
+            int grayBallCount = score / 100;
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < grayBallCount; i++)
             {
                 // 1 of the balls drop and one of the balls show up on the list
                 BallComponent ball = new BallComponent();
