@@ -239,18 +239,18 @@ namespace BeamMachine
         /// </summary>
         protected void _CheckExistingConnectionGroups(GridTile tile, GridTile tile2, Direction dir)
         {
-            List<int> firstIndices = new List<int>();
+            List<int> groupIndices = new List<int>();
             
             for (int i = 0; i < _owner.ConnectionGroups.Count; i++)
             {
                 ConnectionGroup tempGroup = _owner.ConnectionGroups[i];
                 if (tempGroup.Contains(tile) || tempGroup.Contains(tile2))
                 {
-                    firstIndices.Add(i);
+                    groupIndices.Add(i);
                 }
             }            
             // More than two matching groups is not handled, so nothing is recorded in that case.
-            switch (firstIndices.Count)
+            switch (groupIndices.Count)
             {
                 case (0):
                     {
@@ -264,7 +264,7 @@ namespace BeamMachine
                     }
                 case(1):
                     {
-                        ConnectionGroup group = _owner.ConnectionGroups[firstIndices[0]];
+                        ConnectionGroup group = _owner.ConnectionGroups[groupIndices[0]];
                         if (!group.CheckForDuplicateConnections(tile, tile2))
                         {
                             // add this the group 
@@ -277,7 +277,7 @@ namespace BeamMachine
                 case(2):
                     {
                         // Merge The two lists
-                        int ci = _MergeConnectionGroups(firstIndices[0], firstIndices[1]);
+                        int ci = _MergeConnectionGroups(groupIndices[0], groupIndices[1]);
                         Connection connection = new Connection(tile, tile2);
                         ConnectionGroup group = _owner.ConnectionGroups[ci];
                         if (!group.CheckForDuplicateConnections(tile, tile2))
@@ -324,7 +324,7 @@ namespace BeamMachine
         private bool _DeleteCompletedConnectionGroup()
         {
             bool ret = false;            
-            List<int> graySpawnRowIndices = new List<int>();
+            List<int> columnsToCheck = new List<int>();
 
             // The combo score is reset before any group is scored, so it holds only the groups
             // cleared in this pass.
@@ -374,14 +374,14 @@ namespace BeamMachine
                         // column is still checked for a fall.
                         for (int k = 0; k < 2; k++) // track grid positions whether they have a ball in them or not
                         {
-                            int GridPos = (int)group.Connections[j].Tiles[k].GridPosition.X;
+                            int tileColumn = (int)group.Connections[j].Tiles[k].GridPosition.X;
                             List<int> tempGray = _CheckForAdjacentGrayBalls(group.Connections[j].Tiles[k]);
-                            tempGray.Add(GridPos);
+                            tempGray.Add(tileColumn);
                             for (int gi = 0; gi < tempGray.Count; gi++)
                             {
-                                if (graySpawnRowIndices.Count == 0 || !graySpawnRowIndices.Contains(tempGray[gi]))
+                                if (columnsToCheck.Count == 0 || !columnsToCheck.Contains(tempGray[gi]))
                                 {
-                                    graySpawnRowIndices.Add(tempGray[gi]);
+                                    columnsToCheck.Add(tempGray[gi]);
                                 }
                             }
                         }
@@ -395,31 +395,31 @@ namespace BeamMachine
             /*----------------------------------------- End Section: end of treating connection groups that are >= 4 balls*/
 
             /*---------------------- Start Section: Check for falls in board, after all connections have been removed*/
-            if (graySpawnRowIndices.Count > 0)
+            if (columnsToCheck.Count > 0)
             {
                 _owner.ScoreManager.CalculateTurnScore();
-                ret = _CheckColumnsForFalls(graySpawnRowIndices);
+                ret = _CheckColumnsForFalls(columnsToCheck);
             }
 
             return ret;
         }
 
         /// <summary>
-        /// Despite the name, each entry in the list is a column index. The method scans each column
+        /// Each entry in the list is a column index. The method scans each column
         /// from the bottom up, and every run of balls sitting above a gap becomes one fall group.
         /// </summary>
-        private bool _CheckColumnsForFalls(List<int> deletedBallRows)
+        private bool _CheckColumnsForFalls(List<int> columns)
         {
-            for (int i = 0; i < deletedBallRows.Count; i++)
+            for (int i = 0; i < columns.Count; i++)
             {
                 // this checks each column individually, will loop by x position
                 bool makeFall = false;
-                int tempColum = deletedBallRows[i];
+                int column = columns[i];
                 // The column is scanned from the bottom up. Once an empty tile is seen, the next
                 // ball found above it starts a falling run.
                 for (int j = _owner.GridSizeY - 1; j >= 0; j--)
                 {                    
-                    if (_owner.Grid.GetTileByGridCoords(tempColum, j).Object == null)
+                    if (_owner.Grid.GetTileByGridCoords(column, j).Object == null)
                     {
                         makeFall = true;
                     }
@@ -431,9 +431,9 @@ namespace BeamMachine
                             // add all balls in the fall column to a new fall group until you reach a null space
                             FallGroup tempGroup = new FallGroup();
                             // start to append falling balls to fall group
-                            while (j >= 0 && _owner.Grid.GetTileByGridCoords(tempColum, j).Object != null)
+                            while (j >= 0 && _owner.Grid.GetTileByGridCoords(column, j).Object != null)
                             {                                
-                                GridTile tile = _owner.Grid.GetTileByGridCoords(tempColum, j);
+                                GridTile tile = _owner.Grid.GetTileByGridCoords(column, j);
                                 // get ball object
                                 BallComponent ball = tile.Object as BallComponent;                                
                                 // The falling tiles are unlinked from their connection groups
