@@ -34,9 +34,9 @@ namespace BeamMachine
         {
             _clawSprite.Position = position;
             if(_mainBall != null)
-                _mainBall.BallSpriteInfo.Position = position + new Vector2(0, 90) + new Vector2(0, _controller.Board.Grid.TileSize.Y);
+                _mainBall.BallSpriteInfo.Position = position + new Vector2(0, BallSpawnController.CLAW_TO_BALL_OFFSET_Y) + new Vector2(0, _controller.Board.Grid.TileSize.Y);
            if (_secondaryBall != null)
-               _secondaryBall.BallSpriteInfo.Position = position + new Vector2(0, 90);
+               _secondaryBall.BallSpriteInfo.Position = position + new Vector2(0, BallSpawnController.CLAW_TO_BALL_OFFSET_Y);
         }
     }
 }
