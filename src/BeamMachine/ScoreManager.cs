@@ -130,17 +130,17 @@ namespace BeamMachine
 
         public void UpdateScore()
         {
-            int playerNum = 0;
+            int opponentIndex = 0;
 
             if (_owner.BoardNum == 1)
             {
-                playerNum = 1;
+                opponentIndex = 1;
             }
 
             // Gray balls go to the other board. GetBoard takes a list index, so board 1 sends to
             // index 1 (board 2) and board 2 to index 0 (board 1). The raw turn score is used,
             // before the score modifier is applied.
-            GameManager.Instance.GetBoard(playerNum).BallSpawnController.SpawnGrayBalls(_turnScore);
+            GameManager.Instance.GetBoard(opponentIndex).BallSpawnController.SpawnGrayBalls(_turnScore);
             // The modifier is applied afterward, so it affects only this player's own score and
             // best turn, and never the gray balls sent.
             _turnScore = (int)(GameManager.Instance.ScoreModifier * _turnScore);
