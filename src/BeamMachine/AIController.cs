@@ -758,11 +758,11 @@ namespace BeamMachine
             {
                 if (posDifference > 0)
                 {
-                    _AttemptHoriztonalMove(Direction.Left);
+                    _AttemptHorizontalMove(Direction.Left);
                 }
                 else
                 {
-                    _AttemptHoriztonalMove(Direction.Right);
+                    _AttemptHorizontalMove(Direction.Right);
                 }
             }
             else // move vertical to position so that it falls a lot faster

@@ -381,7 +381,7 @@ namespace BeamMachine
         /// Applies the repeat delay, then moves one tile sideways. The timer is reset even when the
         /// move is blocked, so holding a direction against a wall does not retry every frame.
         /// </summary>
-        protected void _AttemptHoriztonalMove(Direction dir)
+        protected void _AttemptHorizontalMove(Direction dir)
         {
             if (_timeSinceLastControlledHorizontalMove >= MIN_TIME_BEFORE_CONTROL_HORIZONTAL_MOVE)
             {

@@ -51,12 +51,12 @@ namespace BeamMachine
                 // holding the stick repeats the move.
                 if (gps.ThumbSticks.Left.X >= 0.67f)
                 {
-                    this._AttemptHoriztonalMove(Direction.Right);
+                    this._AttemptHorizontalMove(Direction.Right);
                 }
 
                 if (gps.ThumbSticks.Left.X <= -0.67f)
                 {
-                    this._AttemptHoriztonalMove(Direction.Left);
+                    this._AttemptHorizontalMove(Direction.Left);
                 }
 
                 if (gps.ThumbSticks.Left.Y <= -0.67f)
@@ -80,12 +80,12 @@ namespace BeamMachine
                 // twice in one tick.
                 if (gps.IsButtonDown(Buttons.DPadRight))
                 {
-                    this._AttemptHoriztonalMove(Direction.Right);
+                    this._AttemptHorizontalMove(Direction.Right);
                 }
 
                 if (gps.IsButtonDown(Buttons.DPadLeft))
                 {
-                    this._AttemptHoriztonalMove(Direction.Left);
+                    this._AttemptHorizontalMove(Direction.Left);
                 }
 
                 if (gps.IsButtonDown(Buttons.DPadDown))

@@ -196,7 +196,7 @@ public class BoardRulesTests
         public void Move(Direction dir)
         {
             _timeSinceLastControlledHorizontalMove = 1;
-            _AttemptHoriztonalMove(dir);
+            _AttemptHorizontalMove(dir);
         }
     }
 
