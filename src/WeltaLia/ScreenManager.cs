@@ -292,15 +292,15 @@ namespace WeltaLia
                     TransitionInfo info = pair.Value;
                     if (info.ManagerTransitionOn)
                     {
-                        ScreenObjectInfo SpriteInfo = info.SpriteInfo;
+                        ScreenObjectInfo spriteInfo = info.SpriteInfo;
                         if (info.InterpolatePosition)
-                            SpriteInfo.Position = Vector2.Lerp(info.ActivePosition, info.InitialPosition, screen.TransitionPosition);
+                            spriteInfo.Position = Vector2.Lerp(info.ActivePosition, info.InitialPosition, screen.TransitionPosition);
 
                         if (info.InterpolateSize)
-                            SpriteInfo.Size = Vector2.Lerp(info.ActiveSize, info.InitialSize, screen.TransitionPosition);
+                            spriteInfo.Size = Vector2.Lerp(info.ActiveSize, info.InitialSize, screen.TransitionPosition);
 
                         if (info.InterpolateVisibility)
-                            SpriteInfo.VisibilityLevel = MathHelper.Lerp(1, 0, screen.TransitionPosition);
+                            spriteInfo.VisibilityLevel = MathHelper.Lerp(1, 0, screen.TransitionPosition);
                     }
                 }
             }
