@@ -372,10 +372,9 @@ namespace BeamMachine
             else if(!_autosavePromptShown&&!Guide.IsTrialMode)
             {
                 _autosavePromptShown = true;
-                string okText =
+                string message =
                     @"This title uses an autosave feature. It will automatically save your stats and any changes made to your settings, and will overwrite without confirmation. Please do not turn off your Xbox 360 console while the autosave message is displayed.";
                 string title = "Autosave Warning";
-                string message = okText;
                 EventHandler<EventArgs> continueEH = _ClosePromptAndContinue;
                 Prompt prompt = new Prompt(title, message, null, continueEH, new List<int>{deviceUsed}, this, true);
                 // Canceling the notice goes straight to the profile check, but it does not queue
@@ -424,10 +423,9 @@ namespace BeamMachine
                 // If the player declines sign-in, _GoToMainMenu turns saving off.
                 if (!Guide.IsTrialMode)
                 {
-                    string okText =
+                    string message =
                         "You must have a gamer profile signed in if you wish to save and load.  You are currently not signed into a Gamer Profile.  Would you like to sign into a Gamer Profile now?";
                     string title = "WARNING";
-                    string message = okText;
                     EventHandler<EventArgs> okEH = _ShowSignIn;
                     EventHandler<EventArgs> cancelEH = _GoToMainMenu;
                     Prompt prompt = new Prompt(title, message, okEH, cancelEH, new List<int> { _deviceUsed }, this, true);
